@@ -1,0 +1,14 @@
+using System.Text.Json;
+using Tmds.DBus;
+
+namespace PinguPrint.Editor;
+
+internal enum TipoDeBloco
+{
+    /// <summary>
+    /// Subtitulo is zero, the default block type when none is set.
+    /// </summary>
+    Subtitulo,
+    Paragrafo,
+    Item
+}
