@@ -21,7 +21,7 @@ internal static partial class Ambiente
     internal static IReadOnlyList<string> Separar(string valor)
         => string.IsNullOrWhiteSpace(valor)
             ? []
-            : [.. valor.Split(':', ';', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).Select(nome => nome.ToUpperInvariant())];
+            : [.. valor.Split([':', ';'], StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).Select(nome => nome.ToUpperInvariant())];
 
     /// <summary>
     /// O desktop é de algum destes — a forma de o resto do código perguntar
@@ -63,6 +63,12 @@ internal static partial class Ambiente
 
     /// <summary>O nome como o usuário conhece o ambiente.</summary>
     internal static string NomeDoDesktop() => Nome(Desktops());
+
+    /// <summary>
+    /// O primeiro desktop conhecido da lista; senão o primeiro que vier; sem nenhum, "desconhecido".
+    /// </summary>
+    internal static string Nome(IReadOnlyList<string> desktops)
+        => desktops.FirstOrDefault(desktop => AmbientesConhecidos.Contains(desktop)) ?? desktops.FirstOrDefault() ?? "desconhecido";
 
     private static readonly string[] AmbientesConhecidos =
     [

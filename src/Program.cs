@@ -178,7 +178,7 @@ internal static class Program
         if (!telaInteira && tocarSom)
             Sons.TocarAbertura();
 
-        if (CapturaDeTela.Capturar(backend, temporario, telaInteira, out string? copiaSistema) != CapturaDeTela.ResultadoDaCaptura.Ok)
+        if (CapturaDeTela.Capturar(backend, temporario, telaInteira, out string? copiaSistema) != ResultadoCaptura.Salvo)
             return 1;
 
         if (!abrirEditor)

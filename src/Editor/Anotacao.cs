@@ -46,13 +46,13 @@ internal sealed class Anotacao
     /// Needs both points and one of the three stroke tools; the tool alone does not make a trace.
     /// </summary>
     internal bool EhTraco => Pontos is not null
-        && Ferramenta is Ferramenta.Lapis or Ferramenta.Seta or Ferramenta.Reta;
+        && Ferramenta is Ferramenta.Caneta or Ferramenta.Seta or Ferramenta.Linha;
 
     /// <summary>
     /// A reta de duas pontas.
     /// </summary>
     internal bool EhTracoReto => Pontos is not null
-        && Ferramenta is Ferramenta.Seta or Ferramenta.Reta;
+        && Ferramenta is Ferramenta.Seta or Ferramenta.Linha;
 
     /// <summary>O estado de uma caixa de balão; nulo nas demais.</summary>
     internal EstadoBalao? Balao { get; set; }

@@ -52,7 +52,7 @@ internal sealed class AplicadorGeometria : IAplicadorGeometria
             AnotacaoGeometria.RedesenharTraco(anotacao, tamanhoNovo);
             return;
         }
-        if (anotacao.Ferramenta is Ferramenta.Pixelizar or Ferramenta.Blur)
+        if (anotacao.Ferramenta is Ferramenta.Mosaico or Ferramenta.Desfoque)
         {
             visual.Width = tamanhoNovo.Width;
             visual.Height = tamanhoNovo.Height;

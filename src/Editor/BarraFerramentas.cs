@@ -83,19 +83,17 @@ internal sealed class BarraFerramentas : IBarraFerramentas
         var anotacao = _documento.Selecionada;
         var comentario = anotacao is not null && AnotacaoGeometria.TextoDe(anotacao) is not null;
         var mostrarOpcoes = usaBalao || editando;
-        // Colour never shows alongside the bubble group. Under Selecionar, Recortar or Borracha it
-        // shows only when the selection is a comment.
-        _cores.IsVisible = !mostrarOpcoes && (ferramenta is not (Ferramenta.Selecionar or Ferramenta.Recortar or Ferramenta.Borracha) || comentario);
-        _espessuras.IsVisible = ferramenta is not (Ferramenta.Selecionar or Ferramenta.Texto or Ferramenta.Balao);
+        // Colour never shows alongside the bubble group. Under Cursor it shows only when the
+        // selection is a comment.
+        _cores.IsVisible = !mostrarOpcoes && (ferramenta is not Ferramenta.Cursor || comentario);
+        _espessuras.IsVisible = ferramenta is not (Ferramenta.Cursor or Ferramenta.Texto or Ferramenta.Balao);
         _balao.Grupo.IsVisible = mostrarOpcoes;
         // The bubble group edits the selected bubble only when the bubble tool itself is not
         // active.
         _balao.Editando = editando && !usaBalao;
-        // The whole group stays hidden for Recortar and Borracha even with a comment selected.
-        // Under Selecionar it needs a selected bubble or comment.
+        // Under Cursor it needs a selected bubble or comment.
         _opcoes.IsVisible = PainelVisivel &&
-            ferramenta is not (Ferramenta.Recortar or Ferramenta.Borracha) &&
-            (ferramenta != Ferramenta.Selecionar || mostrarOpcoes || comentario);
+            (ferramenta != Ferramenta.Cursor || mostrarOpcoes || comentario);
         _balao.AtualizarAmostra();
     }
 

@@ -33,7 +33,7 @@ internal sealed class BarraOperacoes : IBarraOperacoes
                 EstilosEditor.BotaoDeIcone(MaterialIconKind.ContentSaveMoveOutline, "Copiar caminho", comandos.CopiarCaminho),
             ],
             [
-                EstilosEditor.BotaoDeIcone(MaterialIconKind.DeleteOutline, "Descartar (Esc)", comandos.Descartar, destacarGravidade: true),
+                EstilosEditor.BotaoDeIcone(MaterialIconKind.DeleteOutline, "Descartar (Esc)", comandos.Descartar, perigo: true),
                 EstilosEditor.BotaoDeIcone(MaterialIconKind.ContentSaveEditOutline, "Salvar como…", comandos.SalvarComo),
                 EstilosEditor.BotaoDeIcone(MaterialIconKind.ContentSaveOutline, "Salvar (Ctrl+S)", comandos.Salvar),
             ],

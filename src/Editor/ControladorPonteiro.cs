@@ -39,12 +39,12 @@ internal sealed class ControladorPonteiro : IControladorPonteiro
         var ferramenta = _documento.FerramentaAtiva;
         // A double click on an annotation with text opens it for editing. Any other double click
         // falls through to geometry editing.
-        if (ferramenta == Ferramenta.Selecao && e.ClickCount == 2)
+        if (ferramenta == Ferramenta.Cursor && e.ClickCount == 2)
         {
             var alvo = _selecao.AnotacaoEm(ponto);
             if (alvo != null && AnotacaoGeometria.TextoDe(alvo) != null) { _selecao.Selecionar(alvo); _texto.Iniciar(ponto, alvo); e.Handled = true; return; }
         }
-        if (ferramenta == Ferramenta.Selecao) { _edicao.Iniciar(ponto, e.Pointer); e.Handled = true; return; }
+        if (ferramenta == Ferramenta.Cursor) { _edicao.Iniciar(ponto, e.Pointer); e.Handled = true; return; }
         if (ferramenta == Ferramenta.Texto) { _texto.Iniciar(ponto, null); e.Handled = true; return; }
         if (ferramenta == Ferramenta.Contador) { AdicionarContador(ponto); e.Handled = true; return; }
         _desenho.Comecar(ferramenta, ponto, e.Pointer);

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Avalonia;
 using Avalonia.Controls.Shapes;
+using Path = Avalonia.Controls.Shapes.Path;
 
 namespace PinguPrint.Editor;
 
@@ -172,7 +173,7 @@ internal sealed class DesenhoPonteiro : IDesenhoPonteiro
         Avalonia.Controls.Canvas.SetTop(caminho, caixa.Y);
         caminho.Width = caixa.Width;
         caminho.Height = caixa.Height;
-        AnotacaoGeometria.RedesenharTraco(_historico.Registrar(ferramenta, caminho, dados: relativos, espessura: _documento.Espessura), caixa.Size);
+        AnotacaoGeometria.RedesenharTraco(_historico.Registrar(ferramenta, caminho, pontos: relativos, espessura: _documento.Espessura), caixa.Size);
     }
 
     private void CriarBalao(Avalonia.Rect caixa)
@@ -193,7 +194,7 @@ internal sealed class DesenhoPonteiro : IDesenhoPonteiro
             CorFundo = _documento.CorFundoBalao,
             Cor = _documento.Cor,
         };
-        var anotacao = _historico.Registrar(Ferramenta.Balao, marca, dados: new List<Avalonia.Point> { estado.Ponta }, espessura: _documento.Espessura);
+        var anotacao = _historico.Registrar(Ferramenta.Balao, marca, pontos: new List<Avalonia.Point> { estado.Ponta }, espessura: _documento.Espessura);
         anotacao.Balao = estado;
         AnotacaoGeometria.RedesenharBalao(anotacao);
         // The text starts 9 px inside the box, and its width drops 18 px to match both sides. For

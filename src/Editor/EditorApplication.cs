@@ -21,7 +21,7 @@ internal sealed class EditorApplication : Application
     {
         RequestedThemeVariant = ThemeVariant.Dark;
         Styles.Add(new FluentTheme());
-        Styles.Add(new MaterialIconStyles());
+        Styles.Add(new MaterialIconStyles(null));
         var picker = new Uri("avares://Avalonia.Controls.ColorPicker/");
         Styles.Add(new Avalonia.Markup.Xaml.Styling.StyleInclude(picker)
         {

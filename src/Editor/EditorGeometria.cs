@@ -88,7 +88,7 @@ internal sealed class EditorGeometria(
             // mover o objeto todo — a posição é limitada à imagem pelo tamanho real da caixa da anotação
             var tamanhoReal = AnotacaoGeometria.CaixaDa(anotacao).Size;
             var posicao = geometria.LimitarPosicao(tamanhoReal, _geometriaInicial.Posicao + delta);
-            geometria.Aplicar(anotacao, new Geometria(posicao, _geometriaInicial.Tamanho, _geometriaInicial.Pontos), arrastando: true, ajustarEspessuraDoCorpo: false);
+            geometria.Aplicar(anotacao, new Geometria(posicao, _geometriaInicial.Tamanho, _geometriaInicial.Pontos), aoVivo: true, redimensionando: false);
         }
         else if (anotacao.Balao is { } balao && _alcaAtiva == AlcaPontaDoBalao)
         {
@@ -105,7 +105,7 @@ internal sealed class EditorGeometria(
         {
             // redimensionar pela alça ativa
             var rect = geometria.Redimensionar(_geometriaInicial, _alcaAtiva, delta);
-            geometria.Aplicar(anotacao, new Geometria(rect.TopLeft, rect.Size, null), arrastando: true, ajustarEspessuraDoCorpo: true);
+            geometria.Aplicar(anotacao, new Geometria(rect.TopLeft, rect.Size, null), aoVivo: true, redimensionando: true);
         }
 
         selecao.Atualizar();
@@ -125,7 +125,7 @@ internal sealed class EditorGeometria(
         if (anotacao is null) return;
 
         // efeitos (desfoque/pixelado) são regenerados na caixa final, uma única vez, ao fim do arraste
-        if (anotacao.Ferramenta is Ferramenta.Desfoque or Ferramenta.Pixelado)
+        if (anotacao.Ferramenta is Ferramenta.Desfoque or Ferramenta.Mosaico)
         {
             var caixaFinal = AnotacaoGeometria.GeometriaDe(anotacao);
             // A null size becomes 0×0 here.
@@ -258,7 +258,7 @@ internal sealed class EditorGeometria(
             relativos.Add(new Point(p.X - caixa.X, p.Y - caixa.Y));
         geometria.Aplicar(anotacao,
             new Geometria(caixa.TopLeft, caixa.Size, relativos),
-            arrastando: true, ajustarEspessuraDoCorpo: true);
+            aoVivo: true, redimensionando: true);
     }
 
     /// <summary>Rotaciona <paramref name="ponto"/> em torno de <paramref name="centro"/> por <paramref name="angulo"/> (radianos, Avalonia: y para baixo).</summary>

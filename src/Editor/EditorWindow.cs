@@ -255,8 +255,8 @@ internal sealed class EditorWindow : Window, IComandosEditor, IComandosAtalho, I
 		// the old tool.
 		this._editorTexto.Commitar();
 		this._documento.FerramentaAtiva = ferramenta;
-		// Any tool other than Selecionar drops the current selection handles.
-		if (ferramenta != Ferramenta.Selecionar)
+		// Any tool other than Cursor drops the current selection handles.
+		if (ferramenta != Ferramenta.Cursor)
 		{
 			this._selecaoAnotacoes.Soltar();
 		}

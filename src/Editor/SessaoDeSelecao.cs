@@ -59,12 +59,12 @@ internal sealed class SessaoDeSelecao
     private void Comecar()
     {
         for (int i = 0; i < _monitores.Count; i++)
-            _janelas.Add(new SelecaoDeArea(this));
+            _janelas.Add(new SelecaoDeArea(this, null));
 
         // When no monitor is read, one window still opens so the capture runs; it then receives
         // the whole image.
         if (_janelas.Count == 0)
-            _janelas.Add(new SelecaoDeArea(this));
+            _janelas.Add(new SelecaoDeArea(this, null));
 
         // A seleção continua em uma janela por monitor: assim ela não depende da
         // geometria virtual combinada e suporta escalas diferentes em cada monitor.
@@ -132,7 +132,7 @@ internal sealed class SessaoDeSelecao
 
         // A failed capture or a missing file closes every window and shuts down without showing
         // anything.
-        if (resultado != ResultadoCaptura.Ok || !File.Exists(_arquivoDaTela))
+        if (resultado != ResultadoCaptura.Salvo || !File.Exists(_arquivoDaTela))
         {
             Encerrar();
             return;

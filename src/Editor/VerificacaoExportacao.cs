@@ -450,10 +450,10 @@ internal static partial class VerificacaoExportacao
     // Um arrasto da caneta: pressionar, mover duas vezes e soltar no último ponto.
     private static void MontarArrasto(EditorWindow janela)
     {
-        janela.Desenho.Comecar(Ferramenta.Caneta, new Point(60, 130));
+        janela.Desenho.Comecar(Ferramenta.Caneta, new Point(60, 130), null);
         janela.Desenho.Mover(new Point(100, 150));
         janela.Desenho.Mover(new Point(140, 130));
-        janela.Desenho.Terminar(new Point(140, 130));
+        janela.Desenho.Terminar(new Point(140, 130), null);
         // A stroke still open here throws and aborts the whole run instead of adding a failure.
         if (janela.Desenho.Ativo) throw new InvalidOperationException("o arrasto não foi fechado");
     }
