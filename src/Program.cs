@@ -104,7 +104,7 @@ internal static class Program
         {
             string? nome = ValorDaOpcao(args, "--captura");
 
-            if (CapturaDeTela.Ler(nome) is not { } escolhida)
+            if (nome is null || CapturaDeTela.Ler(nome) is not { } escolhida)
             {
                 Console.Error.WriteLine(nome is null
                     ? $"--captura precisa do nome da ferramenta ({string.Join(", ", CapturaDeTela.Nomes)})."
