@@ -24,7 +24,7 @@ internal static class AtalhosDoSistema
     /// Os comandos do PinguPrint: o nome do executável, e os nomes que as versões antigas do
     /// aplicativo tinham — atalhos registrados com eles também contam como nossos.
     /// </summary>
-    private static readonly string[] NomesDoComando = { "pinguprint", "easyscreenshot", "screenshotcapture" };
+    internal static readonly string[] NomesDoComando = { "pinguprint", "easyscreenshot", "screenshotcapture" };
 
     /// <summary>
     /// Only the file name is compared, so "/usr/bin/pinguprint" and "pinguprint" both match. The
