@@ -3,7 +3,7 @@ using Material.Icons.Avalonia;
 
 namespace PinguPrint.Editor;
 
-/// <summary>O grupo do balão na barra de ferramentas: a cor do texto, o fundo, a cor do fundo e a forma quadrada.</summary>
+/// <summary>O grupo do balão na barra de ferramentas: o fundo, a cor do fundo e a forma quadrada.</summary>
 /// <remarks>
 /// Vale para os próximos balões e, com <see cref="Editando" />, também para o balão marcado.
 /// </remarks>
@@ -56,7 +56,6 @@ internal sealed class OpcoesBalao : IOpcoesBalao
             Children =
             {
                 EstilosEditor.SeparadorVertical(),
-                paleta.BotaoDeCor("Cor do texto e do contorno (botão direito abre a paleta rápida)"),
                 _comFundo,
                 corDoFundo,
                 _quadrado,

@@ -53,6 +53,7 @@ internal sealed class Programa
         inicio.Environment["XDG_DATA_DIRS"] = Dados + ":/usr/local/share:/usr/share";
         inicio.Environment["XDG_RUNTIME_DIR"] = execucao;
         inicio.Environment["PINGUPRINT"] = Executavel;
+        inicio.Environment["RAIZ"] = Raiz;
         foreach (string nome in new[] { "XDG_CONFIG_HOME", "XDG_DATA_HOME", "XDG_CURRENT_DESKTOP", "XDG_SESSION_TYPE", "WAYLAND_DISPLAY" })
             inicio.Environment.Remove(nome);
         // Uma sessão nova não herda a tela nem o barramento de quem roda os testes.
