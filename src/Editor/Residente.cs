@@ -24,7 +24,7 @@ internal static class Residente
         if (_trava is null)
         {
             Console.Error.WriteLine("O PinguPrint já está na bandeja.");
-            aplicacao.Shutdown(0);
+            Dispatcher.UIThread.Post(() => aplicacao.Shutdown(0));
             return;
         }
 
