@@ -66,7 +66,7 @@ iniciar_servico() {
 
 # Xvfb num número de tela livre: o -displayfd escolhe e escreve o número quando aceita conexões.
 if [ -z "${DISPLAY:-}" ]; then
-    Xvfb -displayfd 3 -screen 0 1280x800x24 -nolisten tcp </dev/null 3>"$registros/tela" 2>"$registros/Xvfb.log" &
+    Xvfb -displayfd 3 -screen 0 1280x800x24 -nolisten tcp </dev/null 3>"$registros/tela" >"$registros/Xvfb.log" 2>&1 &
     iniciados+=($!)
     for ((i = 0; i < 300; i++)); do
         [ -s "$registros/tela" ] && break
@@ -79,7 +79,7 @@ fi
 
 # Barramento da sessão: o dconf é ativado nele (ca.desrt.dconf), e o gsettings grava por ele.
 if [ -z "${DBUS_SESSION_BUS_ADDRESS:-}" ]; then
-    dbus-daemon --session --nofork --nopidfile --print-address=3 </dev/null 3>"$registros/barramento" 2>"$registros/dbus-daemon.log" &
+    dbus-daemon --session --nofork --nopidfile --print-address=3 </dev/null 3>"$registros/barramento" >"$registros/dbus-daemon.log" 2>&1 &
     iniciados+=($!)
     for ((i = 0; i < 300; i++)); do
         [ -s "$registros/barramento" ] && break

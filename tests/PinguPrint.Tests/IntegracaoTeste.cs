@@ -25,13 +25,13 @@ public sealed class IntegracaoTeste
             "$PINGUPRINT" --integrar && echo "codigo=0"
             gsettings get org.gnome.shell favorite-apps
             gsettings get {Atalho} command
-            ls "$HOME/.local/share/applications"
+            test ! -e "$HOME/.local/share/applications/easyscreenshot.desktop" && echo "entrada antiga removida"
             """);
 
         Assert.Contains("codigo=0", execucao.Saida);
         Assert.Contains("['firefox.desktop', 'pinguprint.desktop']", execucao.Saida);
         Assert.Contains($"'{Programa.Executavel} --x11'", execucao.Saida);
-        Assert.DoesNotContain("easyscreenshot.desktop\n", execucao.Saida.Replace("Entrada antiga removida", ""));
+        Assert.Contains("entrada antiga removida", execucao.Saida);
     }
 
     [Fact]

@@ -42,4 +42,14 @@ public sealed class LinhaDeComandoTeste
         Assert.Contains("Recusando sobrescrever", execucao.Erro);
         Assert.Equal("não é imagem", File.ReadAllText(destino));
     }
+
+    [Fact]
+    public void VerificacaoDaExportacao_PassaComOEditorDeVerdade()
+    {
+        var execucao = new Programa().NaSessao("\"$PINGUPRINT\" --verificar-exportacao");
+
+        Assert.Equal(0, execucao.Codigo);
+        Assert.Contains("OK — anotações na posição certa", execucao.Saida);
+        Assert.Contains("balão OK", execucao.Saida);
+    }
 }
