@@ -10,7 +10,7 @@ public sealed class BandejaTeste
     public void Residente_MenuAbreCadaJanelaNotificaECaptura()
     {
         var execucao = new Programa().NaSessao("""
-            source "$RAIZ/tests/PinguPrint.Tests/bandeja.sh"
+            source "$RAIZ/tests/PinguPrint.Tests/funcoes.sh"
             "$PINGUPRINT" --residente &
             residente=$!
             esperar tem_item
@@ -53,7 +53,7 @@ public sealed class BandejaTeste
     public void VerificarAtualizacao_SemServidorDeNotificacao_AbreOSobre()
     {
         var execucao = new Programa().NaSessao("""
-            source "$RAIZ/tests/PinguPrint.Tests/bandeja.sh"
+            source "$RAIZ/tests/PinguPrint.Tests/funcoes.sh"
             # O dunst parado não responde: a notificação não sai dentro do prazo.
             pkill -STOP -x dunst
             "$PINGUPRINT" --residente &

@@ -1,4 +1,4 @@
-# Funções dos testes para a bandeja pelo D-Bus e as janelas pelo xdotool (ver shared/TRABALHOS.md).
+# Funções dos testes na sessão: a bandeja pelo D-Bus, as janelas e o mouse pelo xdotool (ver shared/TRABALHOS.md).
 
 # Espera até 60 s a condição "$@" valer.
 esperar() {
@@ -38,4 +38,20 @@ clicar() {
 }
 
 # O xdotool não casa acentos no nome: o padrão usa só o que é ASCII.
-janela() { xdotool search --name "$1"; }
+janela() { xdotool search --onlyvisible --name "$1"; }
+
+# Dá o foco à janela $1 (sem gerenciador de janelas ninguém mais dá) e manda as teclas $2...
+teclar() {
+    local w; w=$(janela "$1" | head -n1)
+    xdotool windowfocus --sync "$w"; sleep 0.5
+    shift; xdotool key "$@"
+}
+
+# Arrasta de ($1,$2) a ($3,$4) na tela, com pausas: o maim perde um arrasto rápido.
+arrastar() {
+    xdotool mousemove "$1" "$2"; sleep 0.3; xdotool mousedown 1; sleep 0.3
+    xdotool mousemove $((($1 + $3) / 2)) $((($2 + $4) / 2)); sleep 0.3
+    xdotool mousemove "$3" "$4"; sleep 0.3; xdotool mouseup 1
+}
+
+tamanho() { identify -format '%wx%h\n' "$1"; }
