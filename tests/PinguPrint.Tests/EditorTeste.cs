@@ -1,4 +1,5 @@
 using Avalonia.Headless;
+using Avalonia.Input.Platform;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
 using Avalonia.Media.Imaging;
@@ -135,5 +136,31 @@ public sealed class EditorTeste
         Tecla(janela, Key.Z, RawInputModifiers.Control);
         Tecla(janela, Key.Z, RawInputModifiers.Control);
         Assert.Empty(janela.Anotacoes);
+    }
+
+    [AvaloniaFact]
+    public async Task BotoesDaBarra_LimparCopiarCaminhoECopiarEFechar()
+    {
+        var janela = Abrir();
+        Button Botao(string dica) => janela.Achar<Button>(botao => ToolTip.GetTip(botao) as string == dica);
+        Tecla(janela, Key.R);
+        Arrastar(janela, new Point(50, 50), new Point(150, 120));
+
+        Botao("Limpar").RaiseEvent(new Avalonia.Interactivity.RoutedEventArgs(Button.ClickEvent));
+        Assert.Empty(janela.Anotacoes);
+        Botao("Copiar caminho").RaiseEvent(new Avalonia.Interactivity.RoutedEventArgs(Button.ClickEvent));
+        Dispatcher.UIThread.RunJobs();
+        Assert.Equal(Destino, await janela.Clipboard!.TryGetTextAsync());
+
+        string copia = Path.Combine(Path.GetTempPath(), "pinguprint-copia.png");
+        File.Delete(copia);
+        Tecla(janela, Key.C, RawInputModifiers.Control | RawInputModifiers.Shift);
+        Dispatcher.UIThread.RunJobs();
+
+        Assert.True(EditorWindow.ImagemEntregue);
+        Assert.False(janela.IsVisible);
+        using var copiada = new Bitmap(copia);
+        Assert.Equal(new PixelSize(400, 300), copiada.PixelSize);
+        Assert.False(File.Exists(Destino));
     }
 }
