@@ -111,7 +111,7 @@ public sealed class EditorTeste
     }
 
     [AvaloniaFact]
-    public void TrocasSeguidasDeCor_DesfazemNumPassoSo()
+    public void TrocasSeguidasDeCorEDeFundo_DesfazemNumPassoSo()
     {
         var janela = Abrir();
         Tecla(janela, Key.T);
@@ -136,6 +136,25 @@ public sealed class EditorTeste
         Tecla(janela, Key.Z, RawInputModifiers.Control);
         Tecla(janela, Key.Z, RawInputModifiers.Control);
         Assert.Empty(janela.Anotacoes);
+
+        // O fundo do balão marcado: ligar e trocar de cor é um passo só.
+        Tecla(janela, Key.G);
+        Arrastar(janela, new Point(200, 150), new Point(300, 220));
+        janela.KeyTextInput("oi");
+        Tecla(janela, Key.Enter);
+        var balao = janela.Anotacoes[^1];
+        Tecla(janela, Key.V);
+        meio = balao.Balao!.Caixa.Center;
+        Arrastar(janela, meio, meio);
+        bool comFundo = balao.Balao.ComFundo;
+        janela.OpcoesDoBalao.EscolherFundo(Colors.Yellow);
+        janela.OpcoesDoBalao.EscolherFundo(Colors.Blue);
+        Assert.Equal((true, Colors.Blue), (balao.Balao.ComFundo, balao.Balao.CorFundo));
+
+        Tecla(janela, Key.Z, RawInputModifiers.Control);
+        Assert.Equal(comFundo, balao.Balao.ComFundo);
+        Tecla(janela, Key.Y, RawInputModifiers.Control);
+        Assert.Equal((true, Colors.Blue), (balao.Balao.ComFundo, balao.Balao.CorFundo));
     }
 
     [AvaloniaFact]

@@ -43,6 +43,20 @@ public sealed class LinhaDeComandoTeste
         Assert.Equal("não é imagem", File.ReadAllText(destino));
     }
 
+    [Theory]
+    [InlineData(null, true)]
+    [InlineData(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10, 0 }, true)]
+    [InlineData(new byte[] { 137, 80, 78 }, false)]
+    [InlineData(new byte[] { 71, 73, 70, 56, 57, 97, 1, 0, 1 }, false)]
+    public void Destino_SoOQueNaoExisteOuEhPngPodeSerGravado(byte[]? conteudo, bool pode)
+    {
+        string caminho = Path.Combine(new Programa().Casa, "destino.png");
+        if (conteudo is not null)
+            File.WriteAllBytes(caminho, conteudo);
+
+        Assert.Equal(pode, ArquivoPng.PodeGravar(caminho));
+    }
+
     [Fact]
     public void VerificacaoDaExportacao_PassaComOEditorDeVerdade()
     {
