@@ -2,8 +2,9 @@ namespace PinguPrint.Tests;
 
 /// <summary>
 /// O modo residente numa sessão com o watcher da bandeja e o dunst: o menu pelo D-Bus, cada item
-/// clicado como a bandeja do desktop clica.
+/// clicado como a bandeja do desktop clica. As sessões com xdotool rodam uma de cada vez.
 /// </summary>
+[Collection("sessao")]
 public sealed class BandejaTeste
 {
     [Fact]

@@ -4,6 +4,7 @@ namespace PinguPrint.Tests;
 /// As capturas numa sessão X11 sem desktop: o maim (com o --select arrastado pelo xdotool), a
 /// seleção própria sobre a tela congelada pelo portal, e a interface do portal.
 /// </summary>
+[Collection("sessao")]
 public sealed class CapturaTeste
 {
     private const string Funcoes = "source \"$RAIZ/tests/PinguPrint.Tests/funcoes.sh\"\n";
