@@ -64,16 +64,22 @@ iniciar_servico() {
     esperar_nome "$!" "$nome" "$registro"
 }
 
+# Espera (até 30 s) o último processo iniciado, $2, escrever a linha dele no arquivo $1.
+esperar_linha() {
+    local i
+    for ((i = 0; i < 300; i++)); do
+        [ -s "$1" ] && return 0
+        kill -0 "${iniciados[-1]}" 2>/dev/null || falhar "o $2 saiu." "$registros/$2.log"
+        sleep 0.1
+    done
+    falhar "o $2 não ficou pronto em 30 s." "$registros/$2.log"
+}
+
 # Xvfb num número de tela livre: o -displayfd escolhe e escreve o número quando aceita conexões.
 if [ -z "${DISPLAY:-}" ]; then
     Xvfb -displayfd 3 -screen 0 1280x800x24 -nolisten tcp </dev/null 3>"$registros/tela" >"$registros/Xvfb.log" 2>&1 &
     iniciados+=($!)
-    for ((i = 0; i < 300; i++)); do
-        [ -s "$registros/tela" ] && break
-        kill -0 "${iniciados[-1]}" 2>/dev/null || falhar "o Xvfb saiu." "$registros/Xvfb.log"
-        sleep 0.1
-    done
-    [ -s "$registros/tela" ] || falhar "o Xvfb não ficou pronto em 30 s." "$registros/Xvfb.log"
+    esperar_linha "$registros/tela" Xvfb
     export DISPLAY=":$(head -n1 "$registros/tela")"
 fi
 
@@ -81,12 +87,7 @@ fi
 if [ -z "${DBUS_SESSION_BUS_ADDRESS:-}" ]; then
     dbus-daemon --session --nofork --nopidfile --print-address=3 </dev/null 3>"$registros/barramento" >"$registros/dbus-daemon.log" 2>&1 &
     iniciados+=($!)
-    for ((i = 0; i < 300; i++)); do
-        [ -s "$registros/barramento" ] && break
-        kill -0 "${iniciados[-1]}" 2>/dev/null || falhar "o dbus-daemon saiu." "$registros/dbus-daemon.log"
-        sleep 0.1
-    done
-    [ -s "$registros/barramento" ] || falhar "o dbus-daemon não ficou pronto em 30 s." "$registros/dbus-daemon.log"
+    esperar_linha "$registros/barramento" dbus-daemon
     export DBUS_SESSION_BUS_ADDRESS=$(head -n1 "$registros/barramento")
 fi
 export GSETTINGS_BACKEND=${GSETTINGS_BACKEND:-dconf}
