@@ -1,5 +1,3 @@
-using System.Net;
-
 namespace PinguPrint.Tests;
 
 /// <summary>
@@ -7,27 +5,16 @@ namespace PinguPrint.Tests;
 /// </summary>
 public sealed class AtualizacaoTeste : IDisposable
 {
-    private readonly HttpListener _servidor = new();
-    private readonly string _endereco;
-    private string _resposta = "";
+    private readonly ServidorDeAtualizacao _servidor = new();
 
-    public AtualizacaoTeste()
-    {
-        int porta = PortaLivre();
-        _endereco = $"http://127.0.0.1:{porta}/";
-        _servidor.Prefixes.Add(_endereco);
-        _servidor.Start();
-        _ = Task.Run(Servir);
-    }
-
-    public void Dispose() => _servidor.Close();
+    public void Dispose() => _servidor.Dispose();
 
     [Fact]
     public void VersaoNova_ImprimeAMensagemEOEnderecoESaiComUm()
     {
-        _resposta = """{"versao":"9.0.0","canal":"beta","url":"https://exemplo.invalid/9","notas":"x"}""";
+        _servidor.Resposta = """{"versao":"9.0.0","canal":"beta","url":"https://exemplo.invalid/9","notas":"x"}""";
 
-        var execucao = Programa.Rodar("--verificar-atualizacao", _endereco + "latest.json");
+        var execucao = Programa.Rodar("--verificar-atualizacao", _servidor.Endereco);
 
         Assert.Equal(1, execucao.Codigo);
         Assert.Contains("Versão 9.0.0 (beta) disponível", execucao.Saida);
@@ -40,8 +27,8 @@ public sealed class AtualizacaoTeste : IDisposable
         var programa = new Programa();
         Directory.CreateDirectory(Path.Combine(programa.Casa, ".config", "pinguprint"));
         File.WriteAllText(Path.Combine(programa.Casa, ".config", "pinguprint", "config.json"),
-            $$"""{"enderecoDeAtualizacao":"{{_endereco}}latest.json"}""");
-        _resposta = $$"""{"versao":"v{{VerificadorDeAtualizacao.VersaoAtual()}}"}""";
+            $$"""{"enderecoDeAtualizacao":"{{_servidor.Endereco}}"}""");
+        _servidor.Resposta = $$"""{"versao":"v{{VerificadorDeAtualizacao.VersaoAtual()}}"}""";
 
         var execucao = programa.Executar("--verificar-atualizacao");
 
@@ -56,9 +43,9 @@ public sealed class AtualizacaoTeste : IDisposable
     [InlineData("<html>", "Não consegui consultar")]
     public async Task ArquivoComDefeito_Falha(string conteudo, string motivo)
     {
-        _resposta = conteudo;
+        _servidor.Resposta = conteudo;
 
-        var resultado = await VerificadorDeAtualizacao.VerificarAsync(_endereco + "latest.json");
+        var resultado = await VerificadorDeAtualizacao.VerificarAsync(_servidor.Endereco);
 
         Assert.Equal(SituacaoDaAtualizacao.Falhou, resultado.Situacao);
         Assert.Contains(motivo, resultado.Detalhe);
@@ -81,33 +68,10 @@ public sealed class AtualizacaoTeste : IDisposable
     public async Task Comparacao_EhNumericaEIgnoraOSufixo(string publicada, string esperada)
     {
         Assert.Equal("0.1.0", VerificadorDeAtualizacao.VersaoAtual());
-        _resposta = $$"""{"versao":"{{publicada}}"}""";
+        _servidor.Resposta = $$"""{"versao":"{{publicada}}"}""";
 
-        var resultado = await VerificadorDeAtualizacao.VerificarAsync(_endereco + "latest.json");
+        var resultado = await VerificadorDeAtualizacao.VerificarAsync(_servidor.Endereco);
 
         Assert.Equal(esperada, resultado.Situacao.ToString());
-    }
-
-    private async Task Servir()
-    {
-        while (_servidor.IsListening)
-        {
-            HttpListenerContext contexto;
-            try { contexto = await _servidor.GetContextAsync(); }
-            catch (Exception) { return; }
-            byte[] corpo = System.Text.Encoding.UTF8.GetBytes(_resposta);
-            contexto.Response.ContentType = "application/json";
-            await contexto.Response.OutputStream.WriteAsync(corpo);
-            contexto.Response.Close();
-        }
-    }
-
-    private static int PortaLivre()
-    {
-        var ouvinte = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
-        ouvinte.Start();
-        int porta = ((IPEndPoint)ouvinte.LocalEndpoint).Port;
-        ouvinte.Stop();
-        return porta;
     }
 }

@@ -1,4 +1,3 @@
-using System.Net;
 using Avalonia.Headless.XUnit;
 using Avalonia.Interactivity;
 
@@ -10,29 +9,17 @@ public sealed class JanelaSobreTeste : IDisposable
 {
     private readonly string? _casaAntes = Environment.GetEnvironmentVariable("HOME");
     private readonly string _casa = Directory.CreateTempSubdirectory("pinguprint-teste-").FullName;
-    private readonly HttpListener _servidor = new();
-    private string _resposta = "";
+    private readonly ServidorDeAtualizacao _servidor = new();
 
     public JanelaSobreTeste()
     {
         Environment.SetEnvironmentVariable("HOME", _casa);
-        var porta = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
-        porta.Start();
-        string endereco = $"http://127.0.0.1:{((IPEndPoint)porta.LocalEndpoint).Port}/";
-        porta.Stop();
-        _servidor.Prefixes.Add(endereco);
-        _servidor.Start();
-        _ = Task.Run(async () =>
-        {
-            for (var contexto = await _servidor.GetContextAsync(); ; contexto = await _servidor.GetContextAsync())
-                contexto.Response.Close(System.Text.Encoding.UTF8.GetBytes(_resposta), false);
-        });
-        new Configuracao { EnderecoDeAtualizacao = endereco + "latest.json" }.Salvar();
+        new Configuracao { EnderecoDeAtualizacao = _servidor.Endereco }.Salvar();
     }
 
     public void Dispose()
     {
-        _servidor.Close();
+        _servidor.Dispose();
         Environment.SetEnvironmentVariable("HOME", _casaAntes);
         Directory.Delete(_casa, true);
     }
@@ -44,11 +31,11 @@ public sealed class JanelaSobreTeste : IDisposable
         var janela = Janelas.Abrir<JanelaSobre>(JanelaSobre.Abrir);
         Assert.Contains(janela.Todos<TextBlock>(), texto => texto.Text?.StartsWith(atual + "  ·  Avalonia 12.") == true);
 
-        _resposta = """{"versao":"9.0.0","url":"https://exemplo.invalid/9","notas":"novidades"}""";
+        _servidor.Resposta = """{"versao":"9.0.0","url":"https://exemplo.invalid/9","notas":"novidades"}""";
         await Verificar(janela, $"Versão 9.0.0 disponível — você tem {atual}. — novidades");
         Assert.True(janela.Achar<Button>(botao => botao.Content is "Abrir página").IsVisible);
 
-        _resposta = $$"""{"versao":"{{atual}}"}""";
+        _servidor.Resposta = $$"""{"versao":"{{atual}}"}""";
         await Verificar(janela, $"Você está na versão {atual}, a mais recente.");
         Assert.False(janela.Achar<Button>(botao => botao.Content is "Abrir página").IsVisible);
 
