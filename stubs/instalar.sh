@@ -2,7 +2,7 @@
 # Instala, com o apt-get, os pacotes do Debian que a sessão de stubs/sessao.sh e os testes usam,
 # quando algum falta.
 set -euo pipefail
-pacotes=(xvfb dbus dbus-x11 maim imagemagick xdotool libglib2.0-bin dconf-gsettings-backend dconf-service
+pacotes=(xvfb dbus procps maim imagemagick xdotool libglib2.0-bin dconf-gsettings-backend dconf-service
          gsettings-desktop-schemas gnome-settings-daemon-common gnome-shell-common
          haskell-status-notifier-item-utils dunst fontconfig)
 faltam=()
