@@ -44,15 +44,21 @@ public sealed class EditorTeste
         Dispatcher.UIThread.RunJobs();
     }
 
+    /// <summary>Um comentário com a ferramenta T: clique, "nota" digitada e Enter.</summary>
+    private static Anotacao Comentar(EditorWindow janela, Point onde)
+    {
+        Tecla(janela, Key.T);
+        Arrastar(janela, onde, onde);
+        janela.KeyTextInput("nota");
+        Tecla(janela, Key.Enter);
+        return janela.Anotacoes[^1];
+    }
+
     [AvaloniaFact]
     public void Ferramentas_CadaLetraDesenhaASuaESalvarGravaOPng()
     {
         var janela = Abrir();
-        Tecla(janela, Key.T);
-        Arrastar(janela, new Point(300, 250), new Point(300, 250));
-        janela.KeyTextInput("nota");
-        Tecla(janela, Key.Enter);
-        Assert.Equal("nota", AnotacaoGeometria.TextoDe(janela.Anotacoes[^1])!.Text);
+        Assert.Equal("nota", AnotacaoGeometria.TextoDe(Comentar(janela, new Point(300, 250)))!.Text);
 
         var letras = new (Key Tecla, Ferramenta Ferramenta)[]
         {
@@ -114,19 +120,15 @@ public sealed class EditorTeste
     public void TrocasSeguidasDeCorEDeFundo_DesfazemNumPassoSo()
     {
         var janela = Abrir();
-        Tecla(janela, Key.T);
-        Arrastar(janela, new Point(100, 100), new Point(100, 100));
-        janela.KeyTextInput("nota");
-        Tecla(janela, Key.Enter);
-        var comentario = janela.Anotacoes[^1];
-        Color original = ((ISolidColorBrush)AnotacaoGeometria.TextoDe(comentario)!.Foreground!).Color;
+        var comentario = Comentar(janela, new Point(100, 100));
+        Color Cor() => ((ISolidColorBrush)AnotacaoGeometria.TextoDe(comentario)!.Foreground!).Color;
+        Color original = Cor();
         Tecla(janela, Key.V);
         Point meio = AnotacaoGeometria.CaixaDa(comentario).Center;
         Arrastar(janela, meio, meio);
 
         janela.Paleta.Definir(Colors.Red);
         janela.Paleta.Definir(Colors.Blue);
-        Color Cor() => ((ISolidColorBrush)AnotacaoGeometria.TextoDe(comentario)!.Foreground!).Color;
         Assert.Equal(Colors.Blue, Cor());
 
         Tecla(janela, Key.Z, RawInputModifiers.Control);
