@@ -27,4 +27,20 @@ internal static class CoresEditor
     /// Matches Paleta by index and must keep the same order and length.
     /// </summary>
     internal static readonly string[] Nomes = ["Vermelho", "Amarelo", "Verde", "Azul", "Branco", "Preto"];
+
+    /// <summary>Um item de menu por cor da paleta, com a amostra e o nome; o clique escolhe a cor.</summary>
+    internal static IEnumerable<MenuItem> ItensDaPaleta(double cantoDaAmostra, Action<Color> escolher)
+    {
+        for (var i = 0; i < Paleta.Length; i++)
+        {
+            var cor = Paleta[i];
+            var item = new MenuItem
+            {
+                Header = Nomes[i],
+                Icon = new Border { Width = 14, Height = 14, CornerRadius = new CornerRadius(cantoDaAmostra), Background = new SolidColorBrush(cor) },
+            };
+            item.Click += (_, _) => escolher(cor);
+            yield return item;
+        }
+    }
 }

@@ -33,15 +33,8 @@ internal sealed class OpcoesBalao : IOpcoesBalao
             BorderThickness = new Thickness(1.5),
         };
         var cores = new MenuFlyout();
-        for (var i = 0; i < CoresEditor.Paleta.Length; i++)
+        foreach (var item in CoresEditor.ItensDaPaleta(3, cor => EscolherFundo(cor)))
         {
-            var cor = CoresEditor.Paleta[i];
-            var item = new MenuItem
-            {
-                Header = CoresEditor.Nomes[i],
-                Icon = new Border { Width = 14, Height = 14, CornerRadius = new CornerRadius(3), Background = new SolidColorBrush(cor) },
-            };
-            item.Click += (_, _) => EscolherFundo(cor);
             cores.Items.Add(item);
         }
         var corDoFundo = new Button { Content = _amostraFundo, Margin = new Thickness(0, 0, 6, 6), Flyout = cores };

@@ -80,15 +80,8 @@ internal sealed class PaletaCores : IPaletaCores
     public ContextMenu MenuRapido()
     {
         var menu = new ContextMenu();
-        for (var i = 0; i < CoresEditor.Paleta.Length; i++)
+        foreach (var item in CoresEditor.ItensDaPaleta(7, Definir))
         {
-            var cor = CoresEditor.Paleta[i];
-            var item = new MenuItem
-            {
-                Header = CoresEditor.Nomes[i],
-                Icon = new Border { Width = 14, Height = 14, CornerRadius = new CornerRadius(7), Background = new SolidColorBrush(cor) },
-            };
-            item.Click += (_, _) => Definir(cor);
             menu.Items.Add(item);
         }
         return menu;
