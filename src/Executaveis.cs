@@ -73,7 +73,7 @@ internal static class Executaveis
             System.Diagnostics.Process.Start(inicio)?.Dispose();
             return null;
         }
-        catch (Exception ex) when (ex is IOException or UnauthorizedAccessException or InvalidOperationException)
+        catch (Exception ex) when (ex is IOException or UnauthorizedAccessException or InvalidOperationException or System.ComponentModel.Win32Exception)
         {
             return ex.Message;
         }

@@ -50,12 +50,14 @@ internal sealed class AreaTransferencia : IAreaTransferencia
             File.WriteAllBytes(caminho, png);
 
             var item = await topo.StorageProvider.TryGetFileFromPathAsync(new Uri(caminho));
+            if (item == null)
+            {
+                _notificador.Avisar("Não foi possível copiar a imagem: o arquivo temporário não está acessível.");
+                return;
+            }
 
             var transferencia = new DataTransfer();
-            if (item != null)
-            {
-                transferencia.Add(DataTransferItem.CreateFile(item)); // arquivo real, como reserva
-            }
+            transferencia.Add(DataTransferItem.CreateFile(item)); // arquivo real, como reserva
             await area.SetDataAsync(transferencia);
             _notificador.Avisar("Imagem copiada como arquivo — para copiar a imagem direto, instale o wl-clipboard.");
         }

@@ -29,9 +29,9 @@ internal static class BalaoVisual
         // top or bottom edge.
         var vertical = Math.Abs(dy) >= Math.Abs(dx);
         const double proporcao = 0.22;
-        // The tail's half-width is 22% of the shorter side, with a floor of 7. A 100×40 bubble
-        // gives 8.8, so the tail's base spans 17.6.
-        var meia = Math.Max(7, Math.Min(largura, altura) * proporcao);
+        // The tail's half-width is 22% of the shorter side, with a floor of 7 and a ceiling of half
+        // that side. A 100×40 bubble gives 8.8, so the tail's base spans 17.6; a 12×30 one gives 6.
+        var meia = Math.Min(Math.Max(7, Math.Min(largura, altura) * proporcao), Math.Min(largura, altura) / 2);
         return vertical
             ? CimaOuBaixo(bolha, ponta, dy > 0, meia)
             : EsquerdaOuDireita(bolha, ponta, dx > 0, meia);

@@ -20,15 +20,18 @@ internal static class BarramentoDaSessao
             return null;
         }
 
+        Connection? conexao = null;
         try
         {
-            var conexao = new Connection(endereco);
+            conexao = new Connection(endereco);
             await conexao.ConnectAsync();
             return conexao;
         }
         catch (Exception)
         {
-            // Any connection failure gives null, and callers take the path without the bus.
+            // Any connection failure gives null, and callers take the path without the bus. The
+            // connection that failed is released.
+            conexao?.Dispose();
             return null;
         }
     }

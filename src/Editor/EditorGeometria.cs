@@ -165,8 +165,9 @@ internal sealed class EditorGeometria(
         var dx = ponta.X - rabo.X;
         var dy = ponta.Y - rabo.Y;
         var comprimento = Math.Sqrt(dx * dx + dy * dy);
-        // Strokes shorter than 1 px have no usable direction. Nothing is prepared, and
-        // EsticarComprimento bails out while _tracoDirecao is still zero.
+        // Strokes shorter than 1 px have no usable direction. Nothing else is prepared, and
+        // EsticarComprimento bails out while _tracoDirecao is zero.
+        _tracoDirecao = default;
         if (comprimento < 1.0) return;
 
         _tracoDirecao = new Avalonia.Vector(dx / comprimento, dy / comprimento);
@@ -207,8 +208,8 @@ internal sealed class EditorGeometria(
         // A pointer behind the anchor gives a negative length. The minimum clamp keeps the stroke
         // pointing the same way instead of flipping.
         if (novo < minimo) novo = minimo;
-        // Changes under half a pixel from the starting length are skipped.
-        if (Math.Abs(novo - _tracoComprimentoInicial) < 0.5) return;
+        // Under half a pixel from the starting length, the stroke goes back to its starting geometry.
+        if (Math.Abs(novo - _tracoComprimentoInicial) < 0.5) { geometria.Aplicar(anotacao, _geometriaInicial, aoVivo: true, redimensionando: true); return; }
 
         var ancora = _tracoAncora;
         var movida = _tracoAncoraEhRabo ? ancora + _tracoDirecao * novo : ancora - _tracoDirecao * novo;
@@ -227,9 +228,9 @@ internal sealed class EditorGeometria(
     {
         if (!_girando) return;
         var delta = AnguloEmVoltaDe(_giroCentro, ponto) - _giroAnguloInicial;
-        // 0.002 rad is about 0.11°. No unwrapping is needed: a 2π jump across Atan2's ±π seam
-        // rotates to the same points.
-        if (Math.Abs(delta) < 0.002) return;
+        // 0.002 rad is about 0.11°; under it the stroke goes back to its starting geometry. No
+        // unwrapping is needed: a 2π jump across Atan2's ±π seam rotates to the same points.
+        if (Math.Abs(delta) < 0.002) { geometria.Aplicar(anotacao, _geometriaInicial, aoVivo: true, redimensionando: true); return; }
 
         // Rotates the snapshot endpoints by the total angle, so errors don't accumulate over
         // frames.

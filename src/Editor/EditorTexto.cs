@@ -68,9 +68,9 @@ internal sealed class EditorTexto(
             if (AnotacaoGeometria.TextoDe(editando) is { } original) original.IsVisible = false;
         }
 
-        // Seeded with the box's actual color so AplicarEstiloAoVivo doesn't overwrite a re-edited
+        // Seeded with the document color so AplicarEstiloAoVivo doesn't overwrite a re-edited
         // text's color until the document color itself changes.
-        _corDaCaixa = CorDoPincel(caixa.Foreground, documento.Cor);
+        _corDaCaixa = documento.Cor;
         _caixa = caixa;
         documento.Area.Children.Add(caixa);
         barraTexto.Mostrar(caixa);

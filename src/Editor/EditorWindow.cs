@@ -464,7 +464,9 @@ internal sealed class EditorWindow : Window, IComandosEditor, IComandosAtalho, I
 	/// <summary>Copia a imagem anotada, marca a imagem como entregue e fecha a janela.</summary>
 	private async void CopiarEFechar()
 	{
-		// The copy is awaited before the image is marked delivered and the window closes.
+		// Pending text is committed so the copied image includes it. The copy is awaited before
+		// the image is marked delivered and the window closes.
+		this._editorTexto.Commitar();
 		await this._transferencia.CopiarImagem(this);
 		ImagemEntregue = true;
 		this.Close();

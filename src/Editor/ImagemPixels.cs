@@ -64,7 +64,7 @@ internal static class ImagemPixels
     internal static WriteableBitmap Redimensionar(WriteableBitmap origem, int largura, int altura)
     {
         if (origem.PixelSize.Width == largura && origem.PixelSize.Height == altura) return origem;
-        var alvo = new RenderTargetBitmap(new PixelSize(largura, altura));
+        using var alvo = new RenderTargetBitmap(new PixelSize(largura, altura));
         using (var contexto = alvo.CreateDrawingContext())
         {
             contexto.DrawImage(origem, new Rect(0, 0, origem.PixelSize.Width, origem.PixelSize.Height),

@@ -80,7 +80,8 @@ internal static partial class VerificacaoExportacao
         using var recebida = WriteableBitmap.Decode(arquivoRecebido);
         var arquivo = new ArquivoExportado(recebida, falhas);
 
-        // A size mismatch is recorded, and the remaining checks still run.
+        // A size mismatch is recorded, and the remaining checks still run; pixels outside the file
+        // read as transparent.
         if (recebida.PixelSize.Width != Largura || recebida.PixelSize.Height != Altura)
             arquivo.Falhar($"tamanho do arquivo {recebida.PixelSize}, esperado {Largura}x{Altura}");
 
@@ -463,7 +464,8 @@ internal static partial class VerificacaoExportacao
     {
         using var arquivo = File.OpenRead(entrada);
         // The pixel routines receive a 32-bit image whatever format the PNG decodes to.
-        var imagem = ImagemPixels.Garantir32bpp(WriteableBitmap.Decode(arquivo));
+        using var decodificada = WriteableBitmap.Decode(arquivo);
+        using var imagem = ImagemPixels.Garantir32bpp(decodificada);
         // The mosaic is drawn without bitmap interpolation so block edges stay hard when scaled.
         // The blur keeps the default smoothing.
         AdicionarRecorte(janela, ImagemPixels.Mosaico(imagem, Mosaico, 8),
@@ -694,11 +696,12 @@ internal static partial class VerificacaoExportacao
 
     internal static Color LerPixel(WriteableBitmap imagem, int x, int y)
     {
+        // A point past the right or bottom edge reads as transparent black instead of past the buffer.
+        if (x >= imagem.PixelSize.Width || y >= imagem.PixelSize.Height) return default;
         var pixel = new byte[4];
         using (var reserva = imagem.Lock())
             Marshal.Copy(reserva.Address + reserva.RowBytes * y + x * 4, pixel, 0, 4);
         // Any format other than Rgba8888 is read as BGRA, and both cases assume 4 bytes per pixel.
-        // x and y must lie inside the image, because no bounds are checked here.
         return imagem.Format == Avalonia.Platform.PixelFormat.Rgba8888
             ? Color.FromArgb(pixel[3], pixel[0], pixel[1], pixel[2])
             : Color.FromArgb(pixel[3], pixel[2], pixel[1], pixel[0]);

@@ -67,4 +67,8 @@ public sealed class BandejaTeste
 
         Assert.Contains("sobre aberto", execucao.Saida);
     }
+
+    [Fact]
+    public void Capturar_ProgramaQueNaoExiste_DevolveOErro() =>
+        Assert.NotNull(Executaveis.Iniciar(Path.Combine(Path.GetTempPath(), "pinguprint-que-nao-existe")));
 }

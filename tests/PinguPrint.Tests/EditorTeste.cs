@@ -173,6 +173,10 @@ public sealed class EditorTeste
         Dispatcher.UIThread.RunJobs();
         Assert.Equal(Destino, await janela.Clipboard!.TryGetTextAsync());
 
+        // Um comentário ainda em digitação vai junto na cópia.
+        Tecla(janela, Key.T);
+        Arrastar(janela, new Point(100, 100), new Point(100, 100));
+        janela.KeyTextInput("nota");
         string copia = Path.Combine(Path.GetTempPath(), "pinguprint-copia.png");
         File.Delete(copia);
         Tecla(janela, Key.C, RawInputModifiers.Control | RawInputModifiers.Shift);
@@ -180,8 +184,40 @@ public sealed class EditorTeste
 
         Assert.True(EditorWindow.ImagemEntregue);
         Assert.False(janela.IsVisible);
+        Assert.Single(janela.Anotacoes);
         using var copiada = new Bitmap(copia);
         Assert.Equal(new PixelSize(400, 300), copiada.PixelSize);
         Assert.False(File.Exists(Destino));
+    }
+
+    [AvaloniaFact]
+    public void BalaoEstreitoEReedicaoDoTexto_GuardamOContornoEACor()
+    {
+        var janela = Abrir();
+        // Um balão de 10 px de largura, com a ponta embaixo, ganha o contorno.
+        Tecla(janela, Key.G);
+        Arrastar(janela, new Point(60, 40), new Point(70, 90));
+        janela.KeyTextInput("oi");
+        Tecla(janela, Key.Enter);
+        Assert.NotNull(janela.Anotacoes[^1].Balao);
+
+        // Re-editar um texto de outra cor e mudar o tamanho não troca a cor dele pela do documento.
+        var comentario = Comentar(janela, new Point(200, 200));
+        Color Cor() => ((ISolidColorBrush)AnotacaoGeometria.TextoDe(comentario)!.Foreground!).Color;
+        Color original = Cor();
+        Tecla(janela, Key.V);
+        Arrastar(janela, new Point(350, 30), new Point(350, 30));
+        janela.Paleta.Definir(Colors.Blue);
+        Point meio = janela.Area.TranslatePoint(AnotacaoGeometria.CaixaDa(comentario).Center, janela)!.Value;
+        janela.MouseDown(meio, MouseButton.Left);
+        janela.MouseUp(meio, MouseButton.Left);
+        janela.MouseDown(meio, MouseButton.Left);
+        janela.MouseUp(meio, MouseButton.Left);
+        Dispatcher.UIThread.RunJobs();
+        janela.Achar<NumericUpDown>().Value = 40;
+        Tecla(janela, Key.Enter);
+
+        Assert.Equal(40, AnotacaoGeometria.TextoDe(comentario)!.FontSize);
+        Assert.Equal(original, Cor());
     }
 }
