@@ -40,19 +40,19 @@ internal static class Executaveis
         // this returns /usr/bin/pinguprint if that file exists, otherwise the real path.
         if (pasta is not null
             && pai is not null
-            && Path.GetFileName(pasta) == AplicativoHospedado
+            && Path.GetFileName(pasta) == NomeDoAplicativo
             && Path.GetFileName(pai) == "lib")
         {
             // Aponta para bin/pinguprint.
-            var animal = Path.GetDirectoryName(pai);
-            var link = animal is null ? null : Path.Combine(animal, "bin", AplicativoHospedado);
+            var prefixo = Path.GetDirectoryName(pai);
+            var link = prefixo is null ? null : Path.Combine(prefixo, "bin", NomeDoAplicativo);
             if (link is not null && File.Exists(link)) return link;
         }
 
         return aqui;
     }
 
-    private const string AplicativoHospedado = "pinguprint";
+    private const string NomeDoAplicativo = "pinguprint";
 
     /// <summary>
     /// Abre um programa sem segurar o terminal de onde veio.

@@ -39,12 +39,12 @@ internal static class Program
         // internet.
         if (args.Contains("--verificar-atualizacao"))
         {
-            int ai = Array.IndexOf(args, "--verificar-atualizacao");
+            int posicao = Array.IndexOf(args, "--verificar-atualizacao");
 
             // The address is optional: the next argument counts only if it is not another option;
             // otherwise the saved address is used.
-            string? endereco = args.Length > ai + 1 && !args[ai + 1].StartsWith('-')
-                ? args[ai + 1]
+            string? endereco = args.Length > posicao + 1 && !args[posicao + 1].StartsWith('-')
+                ? args[posicao + 1]
                 : null;
 
             endereco ??= Configuracao.Carregar().EnderecoDeAtualizacao;
@@ -154,15 +154,15 @@ internal static class Program
 
             // The random suffix keeps two captures to the same destination apart. The finally
             // block deletes the file even when the selection throws.
-            string planalto = destino + ".parcial-tela-" + Guid.NewGuid().ToString("N") + ".png";
+            string temporarioDaTela = destino + ".parcial-tela-" + Guid.NewGuid().ToString("N") + ".png";
 
             try
             {
-                EditorApp.AbrirSelecao(planalto, destino, abrirEditor, usarX11);
+                EditorApp.AbrirSelecao(temporarioDaTela, destino, abrirEditor, usarX11);
             }
             finally
             {
-                ApagarTemporario(planalto);
+                ApagarTemporario(temporarioDaTela);
             }
 
             // The exit code reflects whether the selection window delivered an image.

@@ -12,7 +12,7 @@ namespace PinguPrint;
 internal static class Sons
 {
     private const string EventoDeAbertura = "bell";
-    private const string EsquemaDoSons = "org.gnome.desktop.sound";
+    private const string EsquemaDosSons = "org.gnome.desktop.sound";
 
     private static readonly string[] ArquivosDeAbertura =
     [
@@ -107,12 +107,12 @@ internal static class Sons
     /// </summary>
     private static string? TemaDaSessao()
     {
-        if (!Gsettings.TemEsquema(EsquemaDoSons))
+        if (!Gsettings.TemEsquema(EsquemaDosSons))
             return null;
 
         try
         {
-            string tema = Gsettings.SemAspas(Gsettings.Ler(EsquemaDoSons, "theme-name"));
+            string tema = Gsettings.SemAspas(Gsettings.Ler(EsquemaDosSons, "theme-name"));
 
             return string.IsNullOrWhiteSpace(tema) ? null : tema;
         }

@@ -212,12 +212,12 @@ internal static class AnotacaoGeometria
     {
         // Balão: dentro da caixa ou perto do segmento do centro até a ponta
         // do rabinho.
-        if (anotacao.Balao is { } etapa)
+        if (anotacao.Balao is { } balao)
         {
             // The tail is tested as a segment from the box centre, so clicks along it count and
             // not just at the tip.
-            return GeometriaUtil.ComFolga(etapa.Caixa, folga).Contains(ponto)
-                || GeometriaUtil.PertoDoSegmento(etapa.Caixa.Center, etapa.Ponta,
+            return GeometriaUtil.ComFolga(balao.Caixa, folga).Contains(ponto)
+                || GeometriaUtil.PertoDoSegmento(balao.Caixa.Center, balao.Ponta,
                     ponto, folga);
         }
 

@@ -131,9 +131,9 @@ internal sealed class AplicadorGeometria : IAplicadorGeometria
         const double sobra = 8;
         // On an 800 px image, an annotation 100 wide stays between X -92 and 792. Math.Min keeps
         // the lower bound at or below the upper one for very small images.
-        double maxX = Math.Min(-tamanho.Width + sobra, tamanhoDaImagem.Width - sobra);
-        double maxY = Math.Min(-tamanho.Height + sobra, tamanhoDaImagem.Height - sobra);
-        return new Point(Math.Clamp(posicao.X, maxX, tamanhoDaImagem.Width - sobra),
-                         Math.Clamp(posicao.Y, maxY, tamanhoDaImagem.Height - sobra));
+        double minX = Math.Min(-tamanho.Width + sobra, tamanhoDaImagem.Width - sobra);
+        double minY = Math.Min(-tamanho.Height + sobra, tamanhoDaImagem.Height - sobra);
+        return new Point(Math.Clamp(posicao.X, minX, tamanhoDaImagem.Width - sobra),
+                         Math.Clamp(posicao.Y, minY, tamanhoDaImagem.Height - sobra));
     }
 }

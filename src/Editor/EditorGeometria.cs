@@ -104,8 +104,8 @@ internal sealed class EditorGeometria(
         else
         {
             // redimensionar pela alça ativa
-            var rect = geometria.Redimensionar(_geometriaInicial, _alcaAtiva, delta);
-            geometria.Aplicar(anotacao, new Geometria(rect.TopLeft, rect.Size, null), aoVivo: true, redimensionando: true);
+            var caixa = geometria.Redimensionar(_geometriaInicial, _alcaAtiva, delta);
+            geometria.Aplicar(anotacao, new Geometria(caixa.TopLeft, caixa.Size, null), aoVivo: true, redimensionando: true);
         }
 
         selecao.Atualizar();
@@ -280,8 +280,8 @@ internal sealed class EditorGeometria(
 
     private bool DentroDaImagem(Point ponto)
     {
-        var size = documento.Imagem!.PixelSize;
+        var tamanho = documento.Imagem!.PixelSize;
         // Inclusive bounds, so a point exactly on the right or bottom edge counts as inside.
-        return ponto.X >= 0 && ponto.Y >= 0 && ponto.X <= size.Width && ponto.Y <= size.Height;
+        return ponto.X >= 0 && ponto.Y >= 0 && ponto.X <= tamanho.Width && ponto.Y <= tamanho.Height;
     }
 }

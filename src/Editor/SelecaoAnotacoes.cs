@@ -32,7 +32,7 @@ internal sealed class SelecaoAnotacoes : ISelecaoAnotacoes
     private readonly Border _alcaRaboDoTraco;
     private readonly Border _alcaPontaDoTraco;
     private readonly Ellipse _alcaGiro;
-    private readonly List<Border> _alcases = [];
+    private readonly List<Border> _alcas = [];
     private Cursor[]? _cursoresDasAlcas;
     private Cursor? _cursorDeMover;
     private Cursor? _cursorComum;
@@ -71,7 +71,7 @@ internal sealed class SelecaoAnotacoes : ISelecaoAnotacoes
         for (int i = 0; i < AnotacaoGeometria.PosicoesDasAlcas.Length; i++)
         {
             Border alca = AlcaQuadrada();
-            _alcases.Add(alca);
+            _alcas.Add(alca);
             Camada.Children.Add(alca);
         }
         _alcaPontaDoBalao = new Ellipse
@@ -150,9 +150,9 @@ internal sealed class SelecaoAnotacoes : ISelecaoAnotacoes
         Canvas.SetLeft(_contorno, caixa.X);
         Canvas.SetTop(_contorno, caixa.Y);
         bool mostrarAlcas = anotacao.PodeRedimensionar;
-        for (int i = 0; i < _alcases.Count; i++)
+        for (int i = 0; i < _alcas.Count; i++)
         {
-            Border alca = _alcases[i];
+            Border alca = _alcas[i];
             alca.IsVisible = mostrarAlcas;
             if (!mostrarAlcas)
             {
@@ -186,7 +186,7 @@ internal sealed class SelecaoAnotacoes : ISelecaoAnotacoes
     {
         var (rabo, ponta) = AnotacaoGeometria.ExtremosDoTracoReto(anotacao);
         // The box handles and balloon tip could be showing from the previous selection.
-        foreach (Border alca in _alcases)
+        foreach (Border alca in _alcas)
         {
             alca.IsVisible = false;
         }
@@ -201,13 +201,13 @@ internal sealed class SelecaoAnotacoes : ISelecaoAnotacoes
         ColocarAlca(_alcaPontaDoTraco, ponta, lado);
         // The rotation handle stays 30 screen px from the line at any zoom.
         Point giro = AnotacaoGeometria.PosicaoDaAlcaDeGiro(rabo, ponta, 30 * fator);
-        double lga = 14 * fator;
-        _alcaGiro.Width = lga;
-        _alcaGiro.Height = lga;
+        double ladoDoGiro = 14 * fator;
+        _alcaGiro.Width = ladoDoGiro;
+        _alcaGiro.Height = ladoDoGiro;
         _alcaGiro.StrokeThickness = 1.5 * fator;
         _alcaGiro.IsVisible = true;
-        Canvas.SetLeft(_alcaGiro, giro.X - lga / 2);
-        Canvas.SetTop(_alcaGiro, giro.Y - lga / 2);
+        Canvas.SetLeft(_alcaGiro, giro.X - ladoDoGiro / 2);
+        Canvas.SetTop(_alcaGiro, giro.Y - ladoDoGiro / 2);
     }
 
     private static void ColocarAlca(Border alca, Point centro, double lado)

@@ -16,7 +16,7 @@ internal sealed class SelecaoDeArea : Window
     private readonly SessaoDeSelecao _sessao;
     // A foto e o contorno da seleção ficam em camadas separadas.
     private readonly Canvas _palcoDaFoto = new();
-    private readonly Canvas _veuz = new();
+    private readonly Canvas _veu = new();
     /// <summary>
     /// _exibida is either the same instance as _imagem or an upscaled copy of it. _alvoExibido is
     /// the size that copy was made for.
@@ -64,11 +64,11 @@ internal sealed class SelecaoDeArea : Window
 
         // As duas camadas cortam no próprio limite.
         _palcoDaFoto.ClipToBounds = true;
-        _veuz.ClipToBounds = true;
+        _veu.ClipToBounds = true;
 
         var camadas = new Grid();
         camadas.Children.Add(_palcoDaFoto);
-        camadas.Children.Add(_veuz);
+        camadas.Children.Add(_veu);
         Content = camadas;
 
         Activated += (_, _) => _sessao.PrimeiraAtivacao();
@@ -167,7 +167,7 @@ internal sealed class SelecaoDeArea : Window
         Canvas.SetTop(_foto, _desenhada.Y);
         _foto.Width = _desenhada.Width;
         _foto.Height = _desenhada.Height;
-        AtualizarVeuz();
+        AtualizarVeu();
     }
 
     private void Pressionar(object? _, PointerPressedEventArgs e)
@@ -183,9 +183,9 @@ internal sealed class SelecaoDeArea : Window
         }
 
         // O ponto de partida, preso à área da imagem.
-        _inicio = PrenderAoDesenho(e.GetPosition(_veuz));
+        _inicio = PrenderAoDesenho(e.GetPosition(_veu));
         _atual = _inicio.Value;
-        AtualizarVeuz();
+        AtualizarVeu();
     }
 
     private void Mover(object? _, PointerEventArgs e)
@@ -195,8 +195,8 @@ internal sealed class SelecaoDeArea : Window
             return;
         }
 
-        _atual = PrenderAoDesenho(e.GetPosition(_veuz));
-        AtualizarVeuz();
+        _atual = PrenderAoDesenho(e.GetPosition(_veu));
+        AtualizarVeu();
     }
 
     private void Soltar(object? _, PointerReleasedEventArgs e)
@@ -207,7 +207,7 @@ internal sealed class SelecaoDeArea : Window
         }
 
         // The 4-point minimum in width and height is the same test used in Confirmar and
-        // AtualizarVeuz. Changing only one would show an outline that does not crop, or the
+        // AtualizarVeu. Changing only one would show an outline that does not crop, or the
         // reverse.
         if (SelecaoNoPalco() is { Width: >= 4, Height: >= 4 })
         {
@@ -217,7 +217,7 @@ internal sealed class SelecaoDeArea : Window
 
         // Um toque sem arrasto não é recorte: zera a marcação e espera o próximo.
         _inicio = null;
-        AtualizarVeuz();
+        AtualizarVeu();
     }
 
     private void Tecla(object? _, KeyEventArgs e)
@@ -294,22 +294,21 @@ internal sealed class SelecaoDeArea : Window
     {
         var (x0, y0) = GeometriaDaSelecao.MapearParaImagem(selecao.TopLeft, _desenhada, tamanho);
         var (x1, y1) = GeometriaDaSelecao.MapearParaImagem(selecao.BottomRight, _desenhada, tamanho);
-        // Despite their names, these hold the left and top pixel of the region.
-        var largura = Math.Min(x0, x1);
-        var altura = Math.Min(y0, y1);
+        var esquerda = Math.Min(x0, x1);
+        var topo = Math.Min(y0, y1);
         // MapearParaImagem keeps each coordinate at most Width - 1, so the upper bound here is at
         // least 1 and Math.Clamp never gets a minimum above its maximum. Example: width 1000, x0
         // 990, x1 999 gives 9, within the limit of 10.
-        var larguraUtil = Math.Clamp(Math.Abs(x1 - x0), 1, tamanho.Width - largura);
-        var alturaUtil = Math.Clamp(Math.Abs(y1 - y0), 1, tamanho.Height - altura);
+        var largura = Math.Clamp(Math.Abs(x1 - x0), 1, tamanho.Width - esquerda);
+        var altura = Math.Clamp(Math.Abs(y1 - y0), 1, tamanho.Height - topo);
 
-        return new PixelRect(largura, altura, larguraUtil, alturaUtil);
+        return new PixelRect(esquerda, topo, largura, altura);
     }
 
     // O contorno branco sobre a captura: o recorte demarcado, no tamanho que ele tem na tela.
-    private void AtualizarVeuz()
+    private void AtualizarVeu()
     {
-        _veuz.Children.Clear();
+        _veu.Children.Clear();
 
         if (_imagem is null || SelecaoNoPalco() is not { Width: >= 4, Height: >= 4 } selecao)
         {
@@ -326,7 +325,7 @@ internal sealed class SelecaoDeArea : Window
 
         Canvas.SetLeft(retangulo, selecao.X);
         Canvas.SetTop(retangulo, selecao.Y);
-        _veuz.Children.Add(retangulo);
+        _veu.Children.Add(retangulo);
     }
 
     // Avisa a sessão que a janela fechou.

@@ -82,13 +82,13 @@ internal static class TracoVisual
         double angulo = Math.Atan2(fim.Y - inicio.Y, fim.X - inicio.X);
         // The shaft stops at 0.85 of the head length back from the tip, inside the head. The wings
         // sit at ±0.45 rad with the full head length.
-        var base_ = new Point(
+        var baseDaPonta = new Point(
             fim.X - Math.Cos(angulo) * ponta * 0.85,
             fim.Y - Math.Sin(angulo) * ponta * 0.85);
         return new[]
         {
             inicio,
-            base_,
+            baseDaPonta,
             fim,
             new Point(fim.X - Math.Cos(angulo - 0.45) * ponta,
                 fim.Y - Math.Sin(angulo - 0.45) * ponta),

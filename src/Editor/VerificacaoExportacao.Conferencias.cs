@@ -92,8 +92,8 @@ internal static partial class VerificacaoExportacao
         arquivo.ConferirAnotado(HasteDaSeta, "haste da seta");
         arquivo.ConferirAnotado(PontaDaSeta, "ponta da seta");
         ConferirFundoEm(arquivo, EntreOsTracos, "entre os traços");
-        arquivo.ConferirAnotado(MeioDoArrasto, "arrasto da caneta (primeiro trecho)");
-        arquivo.ConferirAnotado(MeioDoArrasto2, "arrasto da caneta (segundo trecho)");
+        arquivo.ConferirAnotado(MeioDoPrimeiroTrecho, "arrasto da caneta (primeiro trecho)");
+        arquivo.ConferirAnotado(MeioDoSegundoTrecho, "arrasto da caneta (segundo trecho)");
         ConferirFundoEm(arquivo, ForaDoArrasto, "fora do arrasto da caneta");
     }
 

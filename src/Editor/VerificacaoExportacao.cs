@@ -47,8 +47,8 @@ internal static partial class VerificacaoExportacao
     private static readonly PixelPoint HasteDaSeta = new(300, 40);
     private static readonly PixelPoint PontaDaSeta = new(360, 33);
     private static readonly PixelPoint EntreOsTracos = new(90, 20);
-    private static readonly PixelPoint MeioDoArrasto = new(80, 140);
-    private static readonly PixelPoint MeioDoArrasto2 = new(120, 140);
+    private static readonly PixelPoint MeioDoPrimeiroTrecho = new(80, 140);
+    private static readonly PixelPoint MeioDoSegundoTrecho = new(120, 140);
     private static readonly PixelPoint ForaDoArrasto = new(100, 140);
 
     // Dirigida por `--verificar-exportacao <pasta>`: monta a janela do editor sobre uma imagem de
@@ -273,19 +273,19 @@ internal static partial class VerificacaoExportacao
             "a metade da seleção vira a metade do nativo, na mesma proporção", falhas);
 
         // Com mais de um monitor, cada um vira o seu recorte no composto, na escala do framebuffer.
-        var mDois = new MonitorLogico("DP-2", 0, 142, 1, 3440, 1440, true);
-        var mTres = new MonitorLogico("DP-1", 3440, 0, 1.25, 3840, 2160, false);
+        var monitor2K = new MonitorLogico("DP-2", 0, 142, 1, 3440, 1440, true);
+        var monitor4K = new MonitorLogico("DP-1", 3440, 0, 1.25, 3840, 2160, false);
         // With framebuffer scale 1.25, the position scales too: 142 × 1.25 = 177.5, expected as
         // 178. The 3440×1440 monitor at scale 1 grows to 4300×1800.
-        var noComposto = Monitores.NoComposto(mDois, 1.25);
-        Verdadeiro(noComposto.X == 0 && noComposto.Y == 178
-                   && noComposto.Width == 4300 && noComposto.Height == 1800,
+        var noComposto2K = Monitores.NoComposto(monitor2K, 1.25);
+        Verdadeiro(noComposto2K.X == 0 && noComposto2K.Y == 178
+                   && noComposto2K.Width == 4300 && noComposto2K.Height == 1800,
             "o monitor em escala 1 (2K) vira um recorte 1.25x maior na posição certa do composto", falhas);
         // The monitor already at scale 1.25 keeps its 3840×2160 size. It starts at 3440 × 1.25 =
         // 4300, right after the first monitor.
-        var noComposto3 = Monitores.NoComposto(mTres, 1.25);
-        Verdadeiro(noComposto3.X == 4300 && noComposto3.Y == 0
-                   && noComposto3.Width == 3840 && noComposto3.Height == 2160,
+        var noComposto4K = Monitores.NoComposto(monitor4K, 1.25);
+        Verdadeiro(noComposto4K.X == 4300 && noComposto4K.Y == 0
+                   && noComposto4K.Width == 3840 && noComposto4K.Height == 2160,
             "o monitor na escala do framebuffer (4K) vira um recorte na resolução nativa, ao lado do outro", falhas);
     }
 
@@ -564,19 +564,19 @@ internal static partial class VerificacaoExportacao
         // 11, and the next neighbour wraps from the last point the same way.
         var vizinhos = new[] { contorno[(indice + contorno.Count - 1) % contorno.Count],
                                contorno[(indice + 1) % contorno.Count] };
-        foreach (var ip in vizinhos)
+        foreach (var pe in vizinhos)
         {
             // These are exact comparisons with the box edges, so the foot points must lie on an
             // edge with no offset at all.
             bool naBorda = borda switch
             {
-                Borda.Cima => ip.Y == caixa.Y,
-                Borda.Baixo => ip.Y == caixa.Bottom,
-                Borda.Esquerda => ip.X == caixa.X,
-                _ => ip.X == caixa.Right,
+                Borda.Cima => pe.Y == caixa.Y,
+                Borda.Baixo => pe.Y == caixa.Bottom,
+                Borda.Esquerda => pe.X == caixa.X,
+                _ => pe.X == caixa.Right,
             };
             if (!naBorda)
-                falhas.Add($"balão ({descricao}): o pé da seta está em {ip}, fora da borda {borda} da bolha {caixa}");
+                falhas.Add($"balão ({descricao}): o pé da seta está em {pe}, fora da borda {borda} da bolha {caixa}");
         }
     }
 
@@ -664,7 +664,7 @@ internal static partial class VerificacaoExportacao
             new Vector(96, 96), Avalonia.Platform.PixelFormat.Bgra8888, Avalonia.Platform.AlphaFormat.Opaque);
 
         var linha = new byte[largura * 4];
-        using (var reserva = imagem.Lock())
+        using (var framebuffer = imagem.Lock())
         {
             for (int y = 0; y < altura; y++)
             {
@@ -680,7 +680,7 @@ internal static partial class VerificacaoExportacao
                 }
                 // Each row is copied at a stride of RowBytes, which can be larger than largura ×
                 // 4, so rows cannot be written as one contiguous block.
-                Marshal.Copy(linha, 0, reserva.Address + reserva.RowBytes * y, linha.Length);
+                Marshal.Copy(linha, 0, framebuffer.Address + framebuffer.RowBytes * y, linha.Length);
             }
         }
         imagem.Save(caminho, PngBitmapEncoderOptions.Default);
@@ -699,8 +699,8 @@ internal static partial class VerificacaoExportacao
         // A point past the right or bottom edge reads as transparent black instead of past the buffer.
         if (x >= imagem.PixelSize.Width || y >= imagem.PixelSize.Height) return default;
         var pixel = new byte[4];
-        using (var reserva = imagem.Lock())
-            Marshal.Copy(reserva.Address + reserva.RowBytes * y + x * 4, pixel, 0, 4);
+        using (var framebuffer = imagem.Lock())
+            Marshal.Copy(framebuffer.Address + framebuffer.RowBytes * y + x * 4, pixel, 0, 4);
         // Any format other than Rgba8888 is read as BGRA, and both cases assume 4 bytes per pixel.
         return imagem.Format == Avalonia.Platform.PixelFormat.Rgba8888
             ? Color.FromArgb(pixel[3], pixel[0], pixel[1], pixel[2])

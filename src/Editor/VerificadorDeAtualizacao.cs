@@ -68,14 +68,14 @@ internal static class VerificadorDeAtualizacao
                 Versao: null, Url: null, Notas: null);
         }
 
-        Resposta? receita;
+        Resposta? resposta;
         // Only network, timeout or cancellation, JSON, address-format and
         // InvalidOperationException errors become Falhou; any other exception reaches the caller.
         try
         {
             using HttpClient cliente = new() { Timeout = TimeSpan.FromSeconds(8) };
             string texto = await cliente.GetStringAsync(endereco, cancelamento);
-            receita = JsonSerializer.Deserialize<Resposta>(texto, Formato);
+            resposta = JsonSerializer.Deserialize<Resposta>(texto, Formato);
         }
         catch (Exception erro) when (erro is HttpRequestException
                                      or TaskCanceledException
@@ -89,9 +89,9 @@ internal static class VerificadorDeAtualizacao
                 Versao: null, Url: null, Notas: null);
         }
 
-        // Covers both a JSON literal null, which leaves receita null, and a file without a version
+        // Covers both a JSON literal null, which leaves resposta null, and a file without a version
         // key.
-        if (string.IsNullOrWhiteSpace(receita?.Versao))
+        if (string.IsNullOrWhiteSpace(resposta?.Versao))
         {
             return new ResultadoDaAtualizacao(
                 SituacaoDaAtualizacao.Falhou,
@@ -102,11 +102,11 @@ internal static class VerificadorDeAtualizacao
         string atual = VersaoAtual();
         // If either side fails to parse, the check stops instead of guessing which version is
         // newer.
-        if (!TentarLer(atual, out Version minhaVersao) || !TentarLer(receita.Versao, out Version publicada))
+        if (!TentarLer(atual, out Version minhaVersao) || !TentarLer(resposta.Versao, out Version publicada))
         {
             return new ResultadoDaAtualizacao(
                 SituacaoDaAtualizacao.Falhou,
-                $"Não entendi as versões (atual \"{atual}\", publicada \"{receita.Versao}\").",
+                $"Não entendi as versões (atual \"{atual}\", publicada \"{resposta.Versao}\").",
                 Versao: null, Url: null, Notas: null);
         }
 
@@ -122,11 +122,11 @@ internal static class VerificadorDeAtualizacao
 
         // The channel label only goes into the message; the result carries the raw published
         // version.
-        string etiqueta = ComCanal(receita.Versao, receita.Canal);
+        string etiqueta = ComCanal(resposta.Versao, resposta.Canal);
         return new ResultadoDaAtualizacao(
             SituacaoDaAtualizacao.HaVersaoNova,
             $"Versão {etiqueta} disponível — você tem {atual}.",
-            receita.Versao, receita.Url, receita.Notas);
+            resposta.Versao, resposta.Url, resposta.Notas);
     }
 
     /// <summary>
