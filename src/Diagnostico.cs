@@ -106,7 +106,7 @@ internal static class Diagnostico
     private static void MostrarBandeja()
     {
         Console.WriteLine("Bandeja (ícone ao lado do relógio)");
-        Linha("watcher", ProcurarServico("org.kde.StatusNotifierWatcher"));
+        Linha("watcher", ProcurarServico(BandejaDoSistema.ServicoDoWatcher));
         if (!Ambiente.EhGnome())
         {
             Linha("nota", "fora do GNOME quem mostra o ícone é a área de notificações do próprio ambiente");

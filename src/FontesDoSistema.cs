@@ -124,7 +124,7 @@ internal static class FontesDoSistema
             return primeira with { Detalhe = "Não consegui refazer o cache de fontes sozinho (falta o fc-cache, ou ele falhou)." };
         }
 
-        Console.WriteLine("O cache de fontes do sistema foi refeito (fc-cache -f).");
+        Console.WriteLine($"O cache de fontes do sistema foi refeito ({Conserto}).");
         var segunda = Conferir();
 
         // If the hang persists, the first result is returned with a new detail. Otherwise the

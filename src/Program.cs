@@ -23,7 +23,7 @@ internal static class Program
             return 0;
         }
 
-        if (args.Contains("--teste-fontes"))
+        if (args.Contains(FontesDoSistema.ModoTeste))
             return FontesDoSistema.ExecutarTeste();
 
         if (args.Contains("--verificar-exportacao"))

@@ -371,16 +371,15 @@ internal static class AnotacaoGeometria
 
         if (canvas.Children.OfType<TextBlock>().FirstOrDefault() is { } texto)
         {
-            const double margem = 9;
-
             // A largura do texto nunca fica abaixo de um mínimo, mesmo com
             // a caixa mais estreita que as margens.
-            var largura = Math.Max(RecuoDaAlcaDeGiro, balao.Caixa.Width - (2 * margem));
+            const double larguraMinima = 30;
+            var largura = Math.Max(larguraMinima, balao.Caixa.Width - (2 * BalaoVisual.Recuo));
 
             texto.Width = largura;
             texto.MaxWidth = largura;
-            Canvas.SetLeft(texto, balao.Caixa.X + margem);
-            Canvas.SetTop(texto, balao.Caixa.Y + margem);
+            Canvas.SetLeft(texto, balao.Caixa.X + BalaoVisual.Recuo);
+            Canvas.SetTop(texto, balao.Caixa.Y + BalaoVisual.Recuo);
         }
     }
 
@@ -429,9 +428,8 @@ internal static class AnotacaoGeometria
     {
         var posicao = GeometriaDe(anotacao).Posicao;
 
-        // This 9 must match the margem in RedesenharBalao.
         return anotacao.Balao is not null
-            ? new Point(posicao.X + 9, posicao.Y + 9)
+            ? new Point(posicao.X + BalaoVisual.Recuo, posicao.Y + BalaoVisual.Recuo)
             : posicao;
     }
 

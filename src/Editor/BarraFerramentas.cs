@@ -60,7 +60,7 @@ internal sealed class BarraFerramentas : IBarraFerramentas
         ferramentas.Children.Add(_opcoes);
 
         Cartao = EstilosEditor.Cartao(ferramentas);
-        Cartao.Margin = new Thickness(7);
+        Cartao.Margin = new Thickness(EstilosEditor.MargemBarras);
         Cartao.HorizontalAlignment = HorizontalAlignment.Center;
         Cartao.VerticalAlignment = VerticalAlignment.Top;
         // Subscribed before the first Atualizar. The handler keeps this toolbar referenced for as

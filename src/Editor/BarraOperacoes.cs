@@ -40,7 +40,7 @@ internal sealed class BarraOperacoes : IBarraOperacoes
         ];
         _painel = new WrapPanel { Orientation = Orientation.Vertical };
         Cartao = EstilosEditor.Cartao(_painel);
-        Cartao.Margin = new Thickness(7);
+        Cartao.Margin = new Thickness(EstilosEditor.MargemBarras);
         Montar();
     }
 

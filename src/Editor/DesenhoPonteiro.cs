@@ -199,8 +199,8 @@ internal sealed class DesenhoPonteiro : IDesenhoPonteiro
         AnotacaoGeometria.RedesenharBalao(anotacao);
         // The text starts 9 px inside the box, and its width drops 18 px to match both sides. For
         // example, width 200 gives 182.
-        _texto.Iniciar(new Avalonia.Point(caixa.X + 9, caixa.Y + 9), anotacao);
+        _texto.Iniciar(new Avalonia.Point(caixa.X + BalaoVisual.Recuo, caixa.Y + BalaoVisual.Recuo), anotacao);
         // The width is set only if the text editor actually opened.
-        if (_texto.Aberto) _texto.DefinirLarguraDaCaixa(caixa.Width - 18);
+        if (_texto.Aberto) _texto.DefinirLarguraDaCaixa(caixa.Width - 2 * BalaoVisual.Recuo);
     }
 }

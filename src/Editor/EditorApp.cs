@@ -22,14 +22,14 @@ internal static class EditorApp
         var monitores = Monitores.Ler();
         // X11 is forced whenever more than one monitor is present.
         CriarConstrutor(usarX11 || monitores.Count > 1)
-            .StartWithClassicDesktopLifetime(["--selecao", arquivoDaTela, destino, abrirEditor ? EditorApplication.ComEditor : "--sem-editor"]);
+            .StartWithClassicDesktopLifetime([EditorApplication.ModoSelecao, arquivoDaTela, destino, abrirEditor ? EditorApplication.ComEditor : "--sem-editor"]);
         return EditorWindow.ImagemEntregue;
     }
 
     internal static int Verificar(string pasta)
     {
         return CriarConstrutor(false)
-            .StartWithClassicDesktopLifetime(["--verificar-exportacao", pasta]);
+            .StartWithClassicDesktopLifetime([EditorApplication.ModoVerificacao, pasta]);
     }
 
     internal static int Integrar(bool forcar)

@@ -16,15 +16,6 @@ internal sealed class EditorGeometria(
     IHistorico historico) : IEditorGeometria
 {
     /// <summary>
-    /// Handle indices as returned by selecao.AlcaEm; a negative value (see _alcaAtiva) means no
-    /// handle, so the whole annotation is moved.
-    /// </summary>
-    private const int AlcaPontaDoBalao = 8;
-    private const int AlcaComprimentoRabo = 10;
-    private const int AlcaComprimentoPonta = 11;
-    private const int AlcaGirar = 12;
-
-    /// <summary>
     /// Snapshot taken in Comecar. Each drag frame is rebuilt from it plus the total pointer delta,
     /// so frames never compound, and Terminar compares against it to decide whether an undo entry
     /// is needed.
@@ -90,14 +81,14 @@ internal sealed class EditorGeometria(
             var posicao = geometria.LimitarPosicao(tamanhoReal, _geometriaInicial.Posicao + delta);
             geometria.Aplicar(anotacao, new Geometria(posicao, _geometriaInicial.Tamanho, _geometriaInicial.Pontos), aoVivo: true, redimensionando: false);
         }
-        else if (anotacao.Balao is { } balao && _alcaAtiva == AlcaPontaDoBalao)
+        else if (anotacao.Balao is { } balao && _alcaAtiva == AnotacaoGeometria.AlcaDaPonta)
         {
             // a ponta do balão segue o ponteiro, limitada à imagem, e a forma do balão é redesenhada na hora
             balao.Ponta = new Point(Math.Clamp(ponto.X, 0, documento.Imagem!.PixelSize.Width), Math.Clamp(ponto.Y, 0, documento.Imagem!.PixelSize.Height));
             AnotacaoGeometria.RedesenharBalao(anotacao);
             selecao.Atualizar();
         }
-        else if (anotacao.EhTracoReto && _alcaAtiva == AlcaGirar)
+        else if (anotacao.EhTracoReto && _alcaAtiva == AnotacaoGeometria.AlcaDeGiro)
             Girar(anotacao, ponto);
         else if (anotacao.EhTracoReto)
             EsticarComprimento(anotacao, ponto);
@@ -153,9 +144,9 @@ internal sealed class EditorGeometria(
 
         // um traço reto: guarda a direção do traço (do rabo para a ponta) ou o estado do giro,
         // pra o ajuste de comprimento e o giro reconstruírem os pontos sem deformar o corpo
-        if (alca is AlcaComprimentoRabo or AlcaComprimentoPonta)
-            PrepararComprimento(anotacao, alcaNaPonta: alca == AlcaComprimentoPonta);
-        else if (alca == AlcaGirar)
+        if (alca is AnotacaoGeometria.AlcaRaboDoTraco or AnotacaoGeometria.AlcaPontaDoTraco)
+            PrepararComprimento(anotacao, alcaNaPonta: alca == AnotacaoGeometria.AlcaPontaDoTraco);
+        else if (alca == AnotacaoGeometria.AlcaDeGiro)
             PrepararGiro(anotacao, ponto);
     }
 
@@ -189,8 +180,8 @@ internal sealed class EditorGeometria(
     }
 
     /// <summary>Ajusta o comprimento de um traço reto: a ponta <i>sendo arrastada</i> segue o mouse (projetado na
-    /// direção do traço, limitada a um mínimo), a outra fica onde está (alça <see cref="AlcaComprimentoRabo"/> no rabo,
-    /// <see cref="AlcaComprimentoPonta"/> na ponta). Reconstrói os pontos na mesma direção, de modo que a inclinação
+    /// direção do traço, limitada a um mínimo), a outra fica onde está (alça <see cref="AnotacaoGeometria.AlcaRaboDoTraco"/> no rabo,
+    /// <see cref="AnotacaoGeometria.AlcaPontaDoTraco"/> na ponta). Reconstrói os pontos na mesma direção, de modo que a inclinação
     /// e o tamanho da cabeça da seta são preservados.</summary>
     private void EsticarComprimento(Anotacao anotacao, Point ponto)
     {

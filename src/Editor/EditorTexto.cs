@@ -75,7 +75,7 @@ internal sealed class EditorTexto(
         documento.Area.Children.Add(caixa);
         barraTexto.Mostrar(caixa);
         // texto com balão: a caixa fica com a largura interna do balão
-        if (editando?.Balao is { } balao) DefinirLarguraDaCaixa(balao.Caixa.Width - 18);
+        if (editando?.Balao is { } balao) DefinirLarguraDaCaixa(balao.Caixa.Width - 2 * BalaoVisual.Recuo);
         // o Post garante que o foco fica na caixa mesmo se o clique que a originou mover o foco logo em seguida
         Dispatcher.UIThread.Post(() => caixa.Focus());
     }

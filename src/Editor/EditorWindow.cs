@@ -133,7 +133,7 @@ internal sealed class EditorWindow : Window, IComandosEditor, IComandosAtalho, I
 			Background = new SolidColorBrush(Color.FromRgb(14, 14, 18)),
 			ClipToBounds = true,
 			BorderBrush = new SolidColorBrush(EstilosEditor.CorBordaPrint),
-			BorderThickness = new Thickness(3),
+			BorderThickness = new Thickness(EstilosEditor.BordaPrint),
 			Child = new Viewbox { Stretch = Stretch.Fill, Child = cena },
 		};
 		this._quadro = recorte;
@@ -190,7 +190,7 @@ internal sealed class EditorWindow : Window, IComandosEditor, IComandosAtalho, I
 		{
 			Background = new SolidColorBrush(EstilosEditor.CorFundo),
 			ClipToBounds = true,
-			CornerRadius = new CornerRadius(14),
+			CornerRadius = new CornerRadius(EstilosEditor.RaioCantos),
 			BorderBrush = new SolidColorBrush(Colors.White, 0.09),
 			BorderThickness = new Thickness(1),
 			Child = conteudo,

@@ -43,6 +43,7 @@ internal static class EstilosEditor
     /// </summary>
     internal const double RaioBarras = 10;
     internal const double RaioCantos = 14;
+    /// <summary>O que a moldura ocupa além da foto: a borda do print dos dois lados.</summary>
     internal const double MolduraImagem = 6;
 
     /// <summary>Painel escuro de uma barra ou da caixa de horas, com borda fina e cantos redondos.</summary>

@@ -78,8 +78,8 @@ internal sealed class LayoutJanela : ILayoutJanela
         var img = _documento.Imagem.PixelSize;
         // The frame adds 6 on each axis and never drops below 7. E.g. 1920×1080 at 0.5 gives
         // 966×546.
-        _quadro.Width = Math.Max(1, img.Width * _escala) + 6;
-        _quadro.Height = Math.Max(1, img.Height * _escala) + 6;
+        _quadro.Width = Math.Max(1, img.Width * _escala) + EstilosEditor.MolduraImagem;
+        _quadro.Height = Math.Max(1, img.Height * _escala) + EstilosEditor.MolduraImagem;
         _selecao.Atualizar();
         _barraTexto.Reposicionar();
     }
@@ -115,13 +115,12 @@ internal sealed class LayoutJanela : ILayoutJanela
 
         var img = _documento.Imagem.PixelSize;
         const double Margem = 2;          // de folga nas bordas
-        const double MargemDaMoldura = 6; // o que a moldura ocupa além da foto
         // The right column is rounded up the same way TamanhoDaJanela rounds it.
-        var larguraLivre = area.Width - Math.Ceiling(LarguraDaFaixaDaDireita()) - MargemDaMoldura - Margem;
+        var larguraLivre = area.Width - Math.Ceiling(LarguraDaFaixaDaDireita()) - EstilosEditor.MolduraImagem - Margem;
         if (larguraLivre <= 1) return;
         // The bands are measured at frame width, so the frame margin is added back to the free
         // photo width.
-        var alturaLivre = area.Height - AlturaDasFaixas(larguraLivre + MargemDaMoldura) - MargemDaMoldura - Margem;
+        var alturaLivre = area.Height - AlturaDasFaixas(larguraLivre + EstilosEditor.MolduraImagem) - EstilosEditor.MolduraImagem - Margem;
         if (alturaLivre <= 1) return;
 
         // Capped at 1.0, so the image is never enlarged beyond 100%. E.g. 3000×2000 into 1500×900
@@ -143,11 +142,10 @@ internal sealed class LayoutJanela : ILayoutJanela
     public void AjustarImagemAoCliente()
     {
         var img = _documento.Imagem.PixelSize;
-        const double MargemDaMoldura = 6; // o que a moldura ocupa além da foto
-        const double Largura = 2;        // de folga da foto nas bordas da janela
-        var larguraLivre = _janela.ClientSize.Width - LarguraDaFaixaDaDireita() - MargemDaMoldura - Largura;
+        const double Margem = 2;          // de folga da foto nas bordas da janela
+        var larguraLivre = _janela.ClientSize.Width - LarguraDaFaixaDaDireita() - EstilosEditor.MolduraImagem - Margem;
         if (larguraLivre <= 1) return;
-        var alturaLivre = _janela.ClientSize.Height - AlturaDasFaixas(larguraLivre + MargemDaMoldura) - MargemDaMoldura - Largura;
+        var alturaLivre = _janela.ClientSize.Height - AlturaDasFaixas(larguraLivre + EstilosEditor.MolduraImagem) - EstilosEditor.MolduraImagem - Margem;
         if (alturaLivre <= 1) return;
         PedirTamanhoDaJanela(Math.Min(1.0, Math.Min(larguraLivre / img.Width, alturaLivre / img.Height)));
     }
@@ -158,10 +156,10 @@ internal sealed class LayoutJanela : ILayoutJanela
         var img = _documento.Imagem.PixelSize;
         // Frame width is rounded up plus 6, and the window adds 2 of edge slack. E.g. 1000 px at
         // 0.5 → 506 + column + 2.
-        var quadroLargura = Math.Ceiling(img.Width * escala) + 6;
+        var quadroLargura = Math.Ceiling(img.Width * escala) + EstilosEditor.MolduraImagem;
         return new Size(
             quadroLargura + Math.Ceiling(LarguraDaFaixaDaDireita()) + 2,
-            Math.Ceiling(img.Height * escala) + 6 + AlturaDasFaixas(quadroLargura) + 2);
+            Math.Ceiling(img.Height * escala) + EstilosEditor.MolduraImagem + AlturaDasFaixas(quadroLargura) + 2);
     }
 
     /// <summary>Altura das faixas: a de cima mais a de baixo, quando a coluna foi para baixo da foto.</summary>
@@ -196,8 +194,8 @@ internal sealed class LayoutJanela : ILayoutJanela
     private void AjustarModoDaColuna(double escala)
     {
         var img = _documento.Imagem.PixelSize;
-        var quadroLargura = Math.Ceiling(img.Width * escala) + 6;
-        var alturaDaFoto = Math.Ceiling(img.Height * escala) + 6 + Math.Ceiling(AlturaDaFaixaDeCima(quadroLargura));
+        var quadroLargura = Math.Ceiling(img.Width * escala) + EstilosEditor.MolduraImagem;
+        var alturaDaFoto = Math.Ceiling(img.Height * escala) + EstilosEditor.MolduraImagem + Math.Ceiling(AlturaDaFaixaDeCima(quadroLargura));
         // Once below, the column needs FolgaDaColuna (24) spare height to return. E.g. column 400,
         // photo 410: beside stays beside, but if already below, 424 > 410 keeps it below.
         var abaixo = AlturaDaColuna() + (_colunaAbaixo ? FolgaDaColuna : 0) > alturaDaFoto;

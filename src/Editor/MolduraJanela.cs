@@ -22,7 +22,7 @@ internal sealed class MolduraJanela : IMolduraJanela
         _moldura.Background = transparente ? Brushes.Transparent : new SolidColorBrush(EstilosEditor.CorFundo);
         _moldura.BorderBrush = transparente ? null : new SolidColorBrush(Colors.White, 0.09);
         // Rounded corners and no border only when the window is transparent.
-        _moldura.CornerRadius = new CornerRadius(transparente ? 14 : 0);
+        _moldura.CornerRadius = new CornerRadius(transparente ? EstilosEditor.RaioCantos : 0);
     }
 
     /// <summary>O chão nu da janela (fora de qualquer botão) arrasta a janela com o botão esquerdo.</summary>

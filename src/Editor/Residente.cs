@@ -35,7 +35,7 @@ internal static class Residente
     private static async Task PrepararAsync(IClassicDesktopStyleApplicationLifetime aplicacao)
     {
         // Sem o serviço de itens de status a bandeja não aparece: sai dizendo onde ativar.
-        if (!await BarramentoDaSessao.ExisteAsync("org.kde.StatusNotifierWatcher"))
+        if (!await BarramentoDaSessao.ExisteAsync(BandejaDoSistema.ServicoDoWatcher))
         {
             Console.Error.WriteLine(
                 "Esta sessão não tem bandeja: o serviço org.kde.StatusNotifierWatcher não respondeu. "

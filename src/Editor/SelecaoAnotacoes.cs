@@ -200,7 +200,7 @@ internal sealed class SelecaoAnotacoes : ISelecaoAnotacoes
         ColocarAlca(_alcaRaboDoTraco, rabo, lado);
         ColocarAlca(_alcaPontaDoTraco, ponta, lado);
         // The rotation handle stays 30 screen px from the line at any zoom.
-        Point giro = AnotacaoGeometria.PosicaoDaAlcaDeGiro(rabo, ponta, 30 * fator);
+        Point giro = AnotacaoGeometria.PosicaoDaAlcaDeGiro(rabo, ponta, AnotacaoGeometria.RecuoDaAlcaDeGiro * fator);
         double ladoDoGiro = 14 * fator;
         _alcaGiro.Width = ladoDoGiro;
         _alcaGiro.Height = ladoDoGiro;
@@ -264,15 +264,15 @@ internal sealed class SelecaoAnotacoes : ISelecaoAnotacoes
     /// </summary>
     private Cursor CursorPara(int alca, Point ponto)
     {
-        if (alca == 8)
+        if (alca == AnotacaoGeometria.AlcaDaPonta)
         {
             return CursorDeMover;
         }
-        if (alca == 12)
+        if (alca == AnotacaoGeometria.AlcaDeGiro)
         {
             return CursorDeGirar;
         }
-        if (alca is 10 or 11)
+        if (alca is AnotacaoGeometria.AlcaRaboDoTraco or AnotacaoGeometria.AlcaPontaDoTraco)
         {
             return CursorDoSentidoDoTraco();
         }

@@ -468,7 +468,7 @@ internal static partial class VerificacaoExportacao
         using var imagem = ImagemPixels.Garantir32bpp(decodificada);
         // The mosaic is drawn without bitmap interpolation so block edges stay hard when scaled.
         // The blur keeps the default smoothing.
-        AdicionarRecorte(janela, ImagemPixels.Mosaico(imagem, Mosaico, 8),
+        AdicionarRecorte(janela, ImagemPixels.Mosaico(imagem, Mosaico, BlocoDoMosaico),
             Mosaico, Ferramenta.Mosaico, interpolacaoNenhuma: true);
         AdicionarRecorte(janela, ImagemPixels.Desfoque(imagem, Desfoque, 6),
             Desfoque, Ferramenta.Desfoque, interpolacaoNenhuma: false);
