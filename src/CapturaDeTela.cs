@@ -82,7 +82,7 @@ internal static class CapturaDeTela
             "grim" or "sway" or "wlroots" => BackendDeCaptura.Grim,
             "maim" or "x11" => BackendDeCaptura.Maim,
             "portal" or "system-ui" or "sistema" => BackendDeCaptura.Portal,
-            _ => (BackendDeCaptura?)null,
+            _ => null,
         };
     }
 

@@ -78,7 +78,7 @@ internal static class Diagnostico
 
         // Only checks that the address variable is non-empty. The bus itself is not contacted
         // here.
-        Linha("barramento", Environment.GetEnvironmentVariable("DBUS_SESSION_BUS_ADDRESS") is { Length: > 0 } bus
+        Linha("barramento", Environment.GetEnvironmentVariable("DBUS_SESSION_BUS_ADDRESS") is { Length: > 0 }
             ? "ok"
             : "ausente — sem ele não há bandeja nem captura pelo portal");
 

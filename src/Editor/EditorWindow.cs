@@ -99,7 +99,7 @@ internal sealed class EditorWindow : Window, IComandosEditor, IComandosAtalho, I
 		this.Icon = ImagensDoAplicativo.Icone;
 		// The image has the same size as the canvas and is placed at 0,0, so Stretch.Fill does not
 		// distort it.
-		var img = new global::Avalonia.Controls.Image
+		var img = new Image
 		{
 			Source = Imagem,
 			Width = largura,
@@ -313,7 +313,7 @@ internal sealed class EditorWindow : Window, IComandosEditor, IComandosAtalho, I
 	internal IPaletaCores Paleta => this._paleta;
 
 	/// <summary>Registra um desenho novo como anotação via o histórico (desfazível e refazível).</summary>
-	internal Anotacao Registrar(Ferramenta ferramenta, Avalonia.Controls.Control visual, int? numero = null, IReadOnlyList<global::Avalonia.Point>? pontos = null, double espessura = 0) => this._historico.Registrar(ferramenta, visual, numero, pontos, espessura);
+	internal Anotacao Registrar(Ferramenta ferramenta, Avalonia.Controls.Control visual, int? numero = null, IReadOnlyList<Point>? pontos = null, double espessura = 0) => this._historico.Registrar(ferramenta, visual, numero, pontos, espessura);
 
 	private void Remover(Anotacao anotacao)
 	{

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Avalonia;
-using SkiaSharp;
 using Tmds.DBus;
 
 namespace PinguPrint.Editor;

@@ -1,6 +1,3 @@
-using System.Text.Json;
-using Tmds.DBus;
-
 namespace PinguPrint.Editor;
 
 internal enum TipoDeBloco

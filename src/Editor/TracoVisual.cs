@@ -22,7 +22,7 @@ internal static class TracoVisual
     {
         // Stretch.None keeps the geometry in the coordinates it was built with. Fill covers only
         // closed figures such as the arrowhead, since open polylines enclose no area.
-        var caminho = new Path
+        return new Path
         {
             Stroke = new SolidColorBrush(cor),
             StrokeThickness = espessura,
@@ -31,7 +31,6 @@ internal static class TracoVisual
             Stretch = Stretch.None,
             Fill = preenchido ? new SolidColorBrush(cor) : null,
         };
-        return caminho;
     }
 
     /// <summary>Junta polilinhas numa geometria de caminho só.</summary>
