@@ -21,7 +21,7 @@ internal static class Desinstalacao
 
     /// <summary>
     /// O prefixo de uma instalação, deduzido do caminho do executável:
-    /// <c>&lt;prefixo&gt;/lib/pinguprint/PinguPrint.Editor</c>. <c>null</c> quando o caminho não tem
+    /// <c>&lt;prefixo&gt;/lib/pinguprint/pinguprint</c>. <c>null</c> quando o caminho não tem
     /// essa forma — como no <c>dotnet run</c>, que roda de outro lugar.
     /// </summary>
     internal static string? PrefixoDe(string? caminhoDoProcesso)
@@ -34,7 +34,7 @@ internal static class Desinstalacao
 
         string? pasta = Path.GetDirectoryName(caminhoDoProcesso);
         string? superior = pasta is null ? null : Path.GetDirectoryName(pasta);
-        // Example: "/usr/lib/pinguprint/PinguPrint.Editor" gives pasta "/usr/lib/pinguprint" and
+        // Example: "/usr/lib/pinguprint/pinguprint" gives pasta "/usr/lib/pinguprint" and
         // superior "/usr/lib", so the prefix is "/usr". Names are compared ordinally, so "Lib" or
         // "PinguPrint" as a folder name does not match.
         if (pasta is null || superior is null || Path.GetFileName(pasta) != Pacote || Path.GetFileName(superior) != "lib")

@@ -215,7 +215,7 @@ internal sealed class JanelaConfiguracoes : JanelaDoAplicativo
 
     /// <summary>
     /// O campo que mostra e guarda um atalho: em vez de digitar a combinação, o usuario a pressiona — o
-    /// texto fica no formato que o gsettings recebe (<c>&lt;Primary&gt;&lt;Shift&gt;p</c>).
+    /// texto fica no formato que o gsettings recebe (<c>&lt;Control&gt;&lt;Shift&gt;p</c>).
     /// </summary>
     internal static TextBox CampoDeAtalho(AtalhoDoAplicativo qual, Action<string> aviso)
     {

@@ -2,7 +2,7 @@ using Avalonia.Controls.Shapes;
 
 namespace PinguPrint.Editor;
 
-// A segunda parte da verificação da exportação: as formas postas pelo editor e a conferência,
+// Da verificação da exportação, as formas postas pelo editor e a conferência,
 // no arquivo relido, de cada anotação da cena.
 internal static partial class VerificacaoExportacao
 {
