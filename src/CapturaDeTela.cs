@@ -99,8 +99,8 @@ internal static class CapturaDeTela
         {
             // On Wayland an unknown Shell version counts as refusing. A failed version read
             // therefore sends GNOME to the portal even when gnome-screenshot is installed.
-            var gravavel = sessao == "x11" || ShellAceitaFerramentaDeFora(versaoDoShell);
-            return instalado("gnome-screenshot") && gravavel ? BackendDeCaptura.Gnome : BackendDeCaptura.Portal;
+            var utilizavel = sessao == "x11" || ShellAceitaFerramentaDeFora(versaoDoShell);
+            return instalado("gnome-screenshot") && utilizavel ? BackendDeCaptura.Gnome : BackendDeCaptura.Portal;
         }
         // No Plasma a ferramenta própria é o caminho.
         if (Ambiente.Eh(desktops, "KDE", "PLASMA"))
@@ -536,7 +536,7 @@ internal static class CapturaDeTela
             ?? throw new InvalidOperationException("a sessão não tem barramento D-Bus (DBUS_SESSION_BUS_ADDRESS).");
         using var conexao = new Connection(enderecoDoBarramento);
         // The returned value is used as the connection's unique name for CaminhoDoPedido.
-        var destinoNoBarramento = Editor.BarramentoDaSessao.Conectar(conexao);
+        var nomeUnico = Editor.BarramentoDaSessao.Conectar(conexao);
 
         var portal = conexao.CreateProxy<IScreenshotPortal>(PortalService, PortalPath);
 
@@ -544,7 +544,7 @@ internal static class CapturaDeTela
         // antemão: assinar depois do retorno deixaria o resultado chegar antes
         // da assinatura. O token do pedido é o mesmo no Call e no sinal.
         var token = "pinguprint_" + Guid.NewGuid().ToString("N");
-        var caminho = CaminhoDoPedido(destinoNoBarramento, token);
+        var caminho = CaminhoDoPedido(nomeUnico, token);
 
         var concluido = new TaskCompletionSource<(uint Codigo, IDictionary<string, object> Resultados)>();
         var assinaturas = new List<IDisposable>();

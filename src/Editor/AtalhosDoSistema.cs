@@ -223,7 +223,7 @@ internal static class AtalhosDoSistema
         // A set, so a repeated option doesn't change the match.
         HashSet<string> opcoes = palavras.Skip(1).ToHashSet();
         bool inteira = opcoes.Contains("--full");
-        return opcoes.All(apelido => apelido is "--x11" or "--full")
+        return opcoes.All(opcao => opcao is "--x11" or "--full")
                && inteira == (qual == AtalhoDoAplicativo.TelaInteira);
     }
 
@@ -329,8 +329,8 @@ internal static class AtalhosDoSistema
     {
         // Single quotes are removed anywhere in the command, so "'pinguprint' --full" is
         // recognised.
-        string aspas = comando.Replace("'", "").Trim();
-        string[] palavras = aspas.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        string semAspas = comando.Replace("'", "").Trim();
+        string[] palavras = semAspas.Split(' ', StringSplitOptions.RemoveEmptyEntries);
         if (palavras.Length == 0 || !EhComandoNosso(palavras[0]))
         {
             return null;
@@ -350,7 +350,7 @@ internal static class AtalhosDoSistema
 
         // This compares against the unquoted form, so a command that differs only in quotes
         // returns null.
-        return certo == aspas ? null : certo;
+        return certo == semAspas ? null : certo;
     }
 }
 

@@ -28,14 +28,14 @@ internal static class ImagensDoAplicativo
 
     private static Bitmap? CarregarBitmap(string arquivo)
     {
-        using Stream? folha = Abrir(arquivo);
-        return folha is null ? null : new Bitmap(folha);
+        using Stream? fluxo = Abrir(arquivo);
+        return fluxo is null ? null : new Bitmap(fluxo);
     }
 
     private static WindowIcon? CarregarIcone(string arquivo)
     {
-        using Stream? folha = Abrir(arquivo);
-        return folha is null ? null : new WindowIcon(folha);
+        using Stream? fluxo = Abrir(arquivo);
+        return fluxo is null ? null : new WindowIcon(fluxo);
     }
 
     private static Stream? Abrir(string arquivo)

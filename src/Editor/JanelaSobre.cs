@@ -72,8 +72,8 @@ internal sealed class JanelaSobre : JanelaDoAplicativo
     private async Task VerificarAsync()
     {
         _resultado.Text = "Consultando…";
-        var repositorio = Configuracao.Carregar().EnderecoDeAtualizacao;
-        var resultado = await VerificadorDeAtualizacao.VerificarAsync(repositorio);
+        var endereco = Configuracao.Carregar().EnderecoDeAtualizacao;
+        var resultado = await VerificadorDeAtualizacao.VerificarAsync(endereco);
         _resultado.Text = string.IsNullOrEmpty(resultado.Notas) ? resultado.Detalhe : $"{resultado.Detalhe} — {resultado.Notas}";
         if (!string.IsNullOrEmpty(resultado.Endereco))
         {
