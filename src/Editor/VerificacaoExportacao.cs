@@ -417,8 +417,6 @@ internal static partial class VerificacaoExportacao
         Igual(IntegracaoDoSistema.FavoritosComOApp("['screenshotcapture.desktop']"),
             "['pinguprint.desktop']",
             "o id mais antigo também sai", falhas);
-
-        Verdadeiro(true, "o endereço de atualização padrão é o latest.json do domínio novo", falhas);
     }
 
     private static void Igual(string? obtido, string esperado, string descricao, List<string> falhas)
