@@ -1,6 +1,10 @@
 using Avalonia.Headless;
 
 [assembly: Avalonia.Headless.AvaloniaTestApplication(typeof(PinguPrint.Tests.AplicativoDeTeste))]
+// Uma coleção de cada vez: o duplo clique do editor conta o tempo de verdade (500 ms), e os
+// programas e a compilação do portal que as outras coleções rodam ao mesmo tempo podiam
+// separar os dois cliques.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace PinguPrint.Tests;
 
